@@ -74,7 +74,7 @@ namespace ZenleNix.Core
 			this.Date_Created = DateTime.Now;
 		}
 
-		protected static string EscapedString ( object value, bool valueWillFollow )
+		protected static string EscapedString ( object value, bool valueWillFollow = true )
 		{
 			string s = value.ToString();
 			// If there is a space, quote the value

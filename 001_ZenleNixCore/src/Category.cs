@@ -14,14 +14,18 @@ namespace ZenleNix.Core
         public enum RootType
         {
             Local,
-            External
+            External,
+            LocalCategory = Local,
+            ExternalCategory = External
         }
 
         public enum UsageFilter
         {
             None,
             Used,
-            Unused
+            Unused,
+            FilterUnused = Used,
+            FilterUsed = Unused
         }
 
 

@@ -9,7 +9,7 @@ namespace ZenleNix.Core
 		/// Each outcome belongs to at most one of these groups; values not listed in any group make
 		/// all four checks false.
 		/// </summary>
-		public static bool IsAllowed ( RuleAction ruleAction )
+		public static bool IsAllowed ( this RuleAction ruleAction )
 		{
 			return 
 			
@@ -19,7 +19,7 @@ namespace ZenleNix.Core
 			
 		}
 
-		public static bool IsBlocked ( RuleAction ruleAction )
+		public static bool IsBlocked ( this RuleAction ruleAction )
 		{
 			return 
 			
@@ -32,14 +32,14 @@ namespace ZenleNix.Core
 		/// <summary>
 		/// Filtered is kept apart from allowed and blocked.
 		/// </summary>
-		public static bool IsFiltered ( RuleAction ruleAction )
+		public static bool IsFiltered ( this RuleAction ruleAction )
 		{
 			return 
 				
 				ruleAction == RuleAction.FilteredByRule;
 		}
 
-		public static bool IsNone ( RuleAction ruleAction )
+		public static bool IsNone ( this RuleAction ruleAction )
 		{
 			return
 			
