@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using ZenleNix.Client;
-using ZenleNix.Client.Config;
 using ZenleNix.Client.Helper;
 using ZenleNix.Client.SQL;
 using ZenleNix.Core;
@@ -109,7 +108,7 @@ namespace ZenleNix
             isNewProcess = false;
           else if (TryFindProcessByImage(System.IO.Path.GetFileName(path), out process)) //then try to find a process (possibly updated) by image name
           {
-            if (Settings.EnableDynamicProcessRelocation) //check if dynamic relocation is enabled
+            if (Config.Settings.EnableDynamicProcessRelocation) //check if dynamic relocation is enabled
             {
               var pathProcess = ExtractProcessInformation(path); //extract information about the new process
               // Relocation requires the product name and description to match, so a different

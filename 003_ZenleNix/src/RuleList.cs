@@ -4,12 +4,9 @@ using System.IO;
 using System.Linq;
 using ZenleNix.Core;
 using ZenleNix.Client;
-using ZenleNix.Client.Config;
 using ZenleNix.Client.SQL;
 using System.Security.AccessControl;
 using System.Security.Principal;
-using ZenleNix.Core.Extensions;
-using ZenleNix.Client.Common;
 using System.Text.RegularExpressions;
 
 namespace ZenleNix
@@ -219,7 +216,7 @@ namespace ZenleNix
 
     public bool IsDownloadOfExecutableBlocked(string URI)
     {
-      if (Settings.BlockDownloadOfExecutableFiles)
+      if (Config.Settings.BlockDownloadOfExecutableFiles)
       {
         // Lowercased so ".EXE" matches too.
         URI = URI.ToLower();
@@ -239,7 +236,7 @@ namespace ZenleNix
 
     public bool IsHostAllowed(Guid RequestingProcessGuid, string Host, string Path, out Guid ResponsibleRuleGuid)
     {
-      if (Settings.EnableAllowedHosts)
+      if (Config.Settings.EnableAllowedHosts)
       {
         // The out GUID is set only on a match; otherwise it is Guid.Empty.
         var param = new HostContainedParameters(RequestingProcessGuid, Host, Path, RuleAction.AllowedHost);
@@ -256,7 +253,7 @@ namespace ZenleNix
 
     public bool IsHostBlocked(Guid RequestingProcessGuid, string Host, string Path, out Guid ResponsibleRuleGuid)
     {
-      if (Settings.EnableBlockedHosts)
+      if (Config.Settings.EnableBlockedHosts)
       {
         var param = new HostContainedParameters(RequestingProcessGuid, Host, Path, RuleAction.BlockedHost);
         if (this.IsHostContained(param))
@@ -272,7 +269,7 @@ namespace ZenleNix
 
     public bool IsHostFiltered(Guid RequestingProcessGuid, string Host, string Path, out Guid ResponsibleRuleGuid)
     {
-      if (Settings.EnableFilteredHostsAndURIs)
+      if (Config.Settings.EnableFilteredHostsAndURIs)
       {
         var param = new HostContainedParameters(RequestingProcessGuid, Host, Path, RuleAction.FilteredHost);
         if (this.IsHostContained(param))

@@ -1,5 +1,3 @@
-using RALDEVEX.Messages;
-using RALDEVEX.Contracts.Transfer;
 
 namespace ZenleNix.Client
 {

@@ -17,7 +17,7 @@ namespace ZenleNix.Client
         private int DelayInMilliseconds = 0;
         private const int MAXRETRYCOUNT = 10;
 
-        public enum FileWatcherType { Simple, WaitForFileToBecomeUnlocked, WaitTimeForNextChange, WaitTimeForNextChangeWithDelay, WaitTimeForNoChangesAnymore }
+        public enum FileWatcherType { Simple, WaitForFileToBecomeUnlocked, WaitTimeForNextChange, WaitTimeForNextChangeWithDelay, WaitTimeForNoChangesAnymore, Stats = WaitTimeForNextChangeWithDelay, Rule = WaitTimeForNoChangesAnymore, WhiteGreyBlackListsDB = WaitTimeForNoChangesAnymore }
         private FileWatcherType FWType = FileWatcherType.Simple;
 
         public void Init(string path, string file, Action callback, FileWatcherType type = FileWatcherType.Simple, int timeInMilliseconds = 0, int delayInMilliseconds = 0)

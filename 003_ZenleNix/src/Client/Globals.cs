@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using ZenleNix.Client.Database;
 using ZenleNix.Client.SQL;
-using ZenleNix.Client.UI;
 using ZenleNix.Core;
 using ZenleNix.Client.Helper;
 

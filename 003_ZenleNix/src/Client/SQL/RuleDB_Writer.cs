@@ -9,6 +9,7 @@ using System.Linq;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Xml.Serialization;
+using ZenleNix.Core.XmlHelper;
 
 namespace ZenleNix.Client.SQL
 {
