@@ -37,7 +37,7 @@ namespace ZenleNix.ControlCenter
             // A null category means a new one: the view model starts empty and nothing is cloned.
             if( category == null )
             {
-                CategoryVM      = new Category_ViewModel(); 
+                CategoryVM      = new Category_ViewModel(Category.RootType.LocalCategory); 
                 IsAddingItem    = isAddingItem;
 
             }
@@ -127,7 +127,7 @@ namespace ZenleNix.ControlCenter
             if( IsAddingItem == true )
             {
                 Log.Debug( "Add user category to DB" );
-                Globals.Categories.TryAddUserCategory( CategoryVM.Category );
+                Globals.Categories.TryAddUserCategory( CategoryVM.Category, false );
             }
             // Update existing category in db
             else

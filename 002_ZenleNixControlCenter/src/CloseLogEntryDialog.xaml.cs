@@ -163,26 +163,6 @@ namespace ZenleNix.ControlCenter
         
         
         
-        private void TabControl_Loaded( object sender, RoutedEventArgs e )
-        {
-        }
-        
-        private void RuleDialog_Processes_ApplyChanged( object sender, RoutedEventArgs e )
-        {            
-        }
-        
-        private void SetAllProcesses( bool enabled )
-        {            
-        }
-                
-        private void IsEnabled_Header_Checked( object sender, RoutedEventArgs e )
-        {            
-        }
-        
-        private void IsEnabled_Header_Unchecked( object sender, RoutedEventArgs e )
-        {
-        }
-        
         //-----     
         #endregion
         //---------------------

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Windows.Controls;
 using ZenleNix.Client;
-using ZenleNix.Client.Config;
 using ZenleNix.Client.Database;
 using ZenleNix.Client.SQL;
 using ZenleNix.ControlCenter.Properties;

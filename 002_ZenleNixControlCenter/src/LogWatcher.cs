@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Controls;
 using ZenleNix.Client;
-using ZenleNix.Client.Config;
 using ZenleNix.Client.SQL;
 
 namespace ZenleNix.ControlCenter
@@ -177,10 +176,10 @@ namespace ZenleNix.ControlCenter
                     }
 
                     // Purge max rows
-                    if (Settings.MaxLogRows >= 0 && Count > Settings.MaxLogRows)
+                    if (Config.Settings.MaxLogRows >= 0 && Count > Config.Settings.MaxLogRows)
                     {
                         // For example, 1200 rows with a cap of 1000 removes the bottom 200.
-                        int n = Count - Settings.MaxLogRows;
+                        int n = Count - Config.Settings.MaxLogRows;
                         for (int i = 0; i < n; i++)
                         {
                             RemoveItem(Count-1);

@@ -165,7 +165,7 @@ namespace ZenleNix.Core.Helper
 		/// <param name="str"></param>
 		/// <param name="maxChunkSize"></param>
 		/// <returns></returns>
-		public static IEnumerable<string> ChunksUpto ( string str, int maxChunkSize)
+		public static IEnumerable<string> ChunksUpto ( this string str, int maxChunkSize)
 		{
             for ( int i = 0; i < str.Length; i += maxChunkSize )
 			{

@@ -22,6 +22,7 @@ namespace ZenleNix.ControlCenter.Logic
         public enum GroupBy
         {
             Domain = 0,
+            Host = Domain,
             Subdomain = 1,
             Process = 2,
             Time = 3
@@ -89,7 +90,7 @@ namespace ZenleNix.ControlCenter.Logic
                     _Process = Client.Globals.Processes.Find((System.Guid)ProcessGuid);
                     if (_Process == null)
                     {
-                        _Process = new Core.Process("", ZenleNix.ControlCenter.Properties.Resources.GetDomainStats_UnknownProcess, "");
+                        _Process = new Core.Process("", ZenleNix.ControlCenter.Properties.Resources.GetDomainStats_UnknownProcess, "", new Version());
                     }
                 }
 

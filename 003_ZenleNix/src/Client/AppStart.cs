@@ -95,7 +95,11 @@ namespace ZenleNix.Client
 				Undefined,
 				Start,
 				Stop,
-				Reset
+				Reset,
+				// The names the control center dispatches on.
+				Service_Start = Start,
+				Service_Stop = Stop,
+				Network_Reset_Proxy = Reset
 			}
 
 			ArgType type = ArgType.Undefined;
