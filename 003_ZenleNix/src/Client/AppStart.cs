@@ -95,7 +95,10 @@ namespace ZenleNix.Client
 				Undefined,
 				Start,
 				Stop,
-				Reset
+				Reset,
+				Service_Start = Start,
+				Service_Stop = Stop,
+				Network_Reset_Proxy = Reset
 			}
 
 			ArgType type = ArgType.Undefined;

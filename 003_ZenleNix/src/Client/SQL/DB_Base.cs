@@ -32,7 +32,7 @@ namespace ZenleNix.Client.SQL
 
         private void Open()
         {
-            Connection = new SQLiteConnection("Data Source=" + FullPathFilename + ";Version=3;" + (ReadOnly ? "Read Only=True;" : ""));
+            Connection = new SQLiteConnection("Data Source=" + FullPathFilename + ";Version=3;DateTimeKind=Utc;" + (ReadOnly ? "Read Only=True;" : ""));
             Connection.Open();
         }
 
