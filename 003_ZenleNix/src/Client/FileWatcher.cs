@@ -68,7 +68,8 @@ namespace ZenleNix.Client
         private void CreateFileWatcher(string path, string file)
         {
             watcher = new FileSystemWatcher();
-            watcher.Path = path;
+            // Config's folders are written with backslashes, which Mono's watcher does not take.
+            watcher.Path = path.Replace('\\', System.IO.Path.DirectorySeparatorChar);
             watcher.Filter = file;
             // Only write-time changes raise Changed.
             watcher.NotifyFilter = NotifyFilters.LastWrite;

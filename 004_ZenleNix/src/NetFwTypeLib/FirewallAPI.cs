@@ -297,6 +297,6 @@ namespace ZenleNix.Service
   /// These delegates live in ZenleNix.Service although this file otherwise declares the
   /// NetFwTypeLib interop types.
   /// </summary>
-  public delegate void DestroyDelegate(ZenleNix.Client.Client client);
+  public delegate void DestroyDelegate(ZenleNix.Service.Client client);
   public delegate void OnAddClient(object sender, ZenleNix.Client.StringEventArgs e);
 }

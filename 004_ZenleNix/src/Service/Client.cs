@@ -308,7 +308,7 @@ namespace ZenleNix.Service
                                         IsSSLConnection,
                                         Core.RuleAction.ExecutableAllowed,
                                         "",
-                                        ResponseHeaderFields.ContainsKey("user-agent") ? ResponseHeaderFields["user-agent"] : "",
+                                        HeaderFields.ContainsKey("user-agent") ? HeaderFields["user-agent"] : "",
                                         ruleGuid,
                                         RequestingProcessGuid, null);
                                 }
@@ -323,7 +323,7 @@ namespace ZenleNix.Service
                                     IsSSLConnection,
                                     Core.RuleAction.BlockDownload,
                                     "",
-                                    ResponseHeaderFields.ContainsKey("user-agent") ? ResponseHeaderFields["user-agent"] : "",
+                                    HeaderFields.ContainsKey("user-agent") ? HeaderFields["user-agent"] : "",
                                     ruleGuid,
                                     RequestingProcessGuid, null);
                                 // The server's chunk is dropped and the client gets this page

@@ -6,7 +6,6 @@ using System;
 using System.Diagnostics;
 using System.Threading;
 using ZenleNix.UserTraining.Logic;
-using Settings = ZenleNix.Client.Config.Settings;
 
 namespace ZenleNix.Service
 {
@@ -57,7 +56,7 @@ namespace ZenleNix.Service
             this.TimeStamp = System.DateTime.Now;
             // With BlockSSLTraffic set, every HTTPS request is blocked before processes or rules
             // are consulted, so even an allowed process gets BlockedByHTTPS.
-            if (SSLConnection && Settings.BlockSSLTraffic)
+            if (SSLConnection && Config.Settings.BlockSSLTraffic)
             {
                 return RuleAction.BlockedByHTTPS;
             }
@@ -78,13 +77,13 @@ namespace ZenleNix.Service
                         // The ref flag lets the finally block release the lock only if it was
                         // actually acquired.
                         Monitor.Enter(userTrainingDialogLock, ref Gotlock);
-                        if (Settings.UserTrainingMode)
+                        if (Config.Settings.UserTrainingMode)
                         {
-                            if (Settings.UserTrainingModeLevel_Server == UserTrainingModeLevel.AskMe)
+                            if (Config.Settings.UserTrainingModeLevel_Server == UserTrainingModeLevel.AskMe)
                             {
                                 return AskUser();
                             }
-                            else if (Settings.UserTrainingModeLevel_Server == UserTrainingModeLevel.AutoAllow)
+                            else if (Config.Settings.UserTrainingModeLevel_Server == UserTrainingModeLevel.AutoAllow)
                             {
                                 return AllowCurrentConnection();
                             }
@@ -124,7 +123,7 @@ namespace ZenleNix.Service
         /// </summary>
         private RuleAction CheckProcesses()
         {
-            if (!Settings.EnableProcesses)
+            if (!Config.Settings.EnableProcesses)
             {
                 return RuleAction.ObjectNotFound;
             }
@@ -155,7 +154,7 @@ namespace ZenleNix.Service
 
         private RuleAction CheckRules()
         {
-            if (!Settings.EnableRules)
+            if (!Config.Settings.EnableRules)
             {
                 return RuleAction.ObjectNotFound;
             }

@@ -16,7 +16,7 @@ namespace ZenleNix.Service
         public static void SetEdgeLoopback(bool enabled)
         {
             Log.Debug("SetEdgeLoopback: {0}", SystemInfo.Version.ToString());
-            if (SystemInfo.Version < WindowsVersion.W8x)
+            if (SystemInfo.Version < SystemInfo.WindowsVersion.Win8)
             {
                 return;
             }

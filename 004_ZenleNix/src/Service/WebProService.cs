@@ -21,7 +21,7 @@ namespace ZenleNix.Service
 
     #region Data Elements
 
-    Client.WindowsProxySettings windowsProxySettings;
+    WindowsProxySettings windowsProxySettings;
     ZenleNixProxy proxy;
     System.ComponentModel.IContainer components;
 
@@ -183,7 +183,7 @@ namespace ZenleNix.Service
           Log.Error("Problem while creating firewall rule");
         }
 
-        int isolationEnabled = NetworkIsolation.SetEdgeLoopback(true);
+        NetworkIsolation.SetEdgeLoopback(true);
 
 
       }
@@ -387,7 +387,7 @@ namespace ZenleNix.Service
     void InitializeComponent()
     {
       components = new System.ComponentModel.Container();
-      ServiceName = "ValleNex";
+      ServiceName = "OOWCSVC";
     }
 
     #endregion Component Designer generated code

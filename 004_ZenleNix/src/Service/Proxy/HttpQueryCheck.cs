@@ -31,7 +31,7 @@ namespace ZenleNix.Service.Proxy
         }
 
 
-        private bool ParseQuery(string Query)
+        protected bool ParseQuery(string Query)
         {
             HeaderFields = new Dictionary<string, string>();
 

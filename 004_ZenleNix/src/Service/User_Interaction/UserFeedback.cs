@@ -3,7 +3,6 @@ using ZenleNix.Client.Helper;
 using System;
 using System.IO;
 using ZenleNix.UserTraining.Logic;
-using Settings = ZenleNix.Client.Config.Settings;
 
 namespace ZenleNix.Service.User_Interaction
 {
@@ -34,7 +33,7 @@ namespace ZenleNix.Service.User_Interaction
                 }
             }
             string debugInfo = "";
-            if (Settings.ShowDebugInfoinUTD)
+            if (Config.Settings.ShowDebugInfoinUTD)
             {
                 debugInfo += processGuid.ToString() + "\n";
                 debugInfo += "PID: " + pID.ToString();
