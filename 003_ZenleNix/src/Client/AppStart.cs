@@ -96,7 +96,6 @@ namespace ZenleNix.Client
 				Start,
 				Stop,
 				Reset,
-				// The names the control center dispatches on.
 				Service_Start = Start,
 				Service_Stop = Stop,
 				Network_Reset_Proxy = Reset
