@@ -343,7 +343,7 @@ namespace ZenleNix.Client.SQL
                     SQLiteCommand command2 = new SQLiteCommand(query2, Connection);
                     command2.Parameters.Add(new SQLiteParameter("@mintimestamp", LastServiceStartTime.Value.ToUniversalTime()));
 
-                    SQLiteDataReader reader2 = command2.ExecuteReader();
+                    using (SQLiteDataReader reader2 = command2.ExecuteReader())
                     if (reader2.Read())
                     {
                         accessStats.Processes = SafeGetLong(reader2, "processcount");
