@@ -1,9 +1,9 @@
 using System;
 using System.Windows;
 using ZenleNix.UserTraining.Logic;
-using ZenleNix.UserTraining.Properties;
+using Settings = ZenleNix.UserTraining.Properties.Settings;
 using ZenleNix.Client;
-using ZenleNix.UserTraining.Helpers;
+using ZenleNix.ControlCenter.Helpers;
 
 namespace ZenleNix.UserTraining
 {

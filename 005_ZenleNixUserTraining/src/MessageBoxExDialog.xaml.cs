@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Media;
 using System.Runtime.InteropServices;
 using System.Windows.Interop;
+using ZenleNix.ControlCenter;
 
 namespace ZenleNix.UserTraining
 {

@@ -1,10 +1,10 @@
 using System;
 using System.Windows;
 using ZenleNix.UserTraining.Logic;
-using ZenleNix.UserTraining.Properties;
+using Settings = ZenleNix.UserTraining.Properties.Settings;
 using ZenleNix.Client;
 using System.ComponentModel;
-using ZenleNix.UserTraining.Helpers;
+using ZenleNix.ControlCenter.Helpers;
 using ZenleNix.Client.Helper;
 
 namespace ZenleNix.UserTraining
