@@ -7,16 +7,6 @@ using ZenleNix.ControlCenter;
 
 namespace ZenleNix.UserTraining
 {
-    /// <summary>
-    /// Declares the GDI call that releases a GDI object handle; SetLastError lets a failure code be
-    /// read after it returns false.
-    /// </summary>
-    internal class NativeMethods
-    {
-        [DllImport("gdi32.dll", SetLastError = true)]
-        internal static extern bool DeleteObject(IntPtr hObject);
-    }
-
     public partial class MessageBoxExDialog : Window
     {
         public string MessageBoxText;
