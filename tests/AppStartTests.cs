@@ -25,6 +25,10 @@ namespace ZenleNix.Tests
             Assert.True(new AppStartControlCenter().ParseParameters(new string[0]));
             Assert.False(new AppStartControlCenter().ParseParameters(new[] { "/service:restart" }));
             Assert.False(new AppStartControlCenter().ParseParameters(new[] { "/service:stop", "/debug" }));
+            // The control center relaunches itself with "/admin" (MainWindow.StartApp), which opens the window.
+            var relaunch = new AppStartControlCenter();
+            Assert.True(relaunch.ParseParameters(new[] { "/admin" }));
+            Assert.Equal(AppStartControlCenter.Parameters.ArgType.Undefined, relaunch.Param.Type);
 
             var diagnostics = new AppStartDiagnostics();
             Assert.True(diagnostics.ParseParameters(new[] { AppStartDiagnostics.PARAMETER_AUTOSTART }));

@@ -23,6 +23,7 @@ namespace ZenleNix.ControlCenter
         {
             this.Category = category;
             this.LastAccessed = null;
+            this.RulesCount = this.AssociatedRulesCount;
         }
 
         public Category_ViewModel(Category.RootType type)
@@ -174,8 +175,8 @@ namespace ZenleNix.ControlCenter
         }
 
         /// <summary>
-        /// Queried from the global rule list on each read. This is separate from RulesCount, which
-        /// callers set and FilterMatch uses.
+        /// Queried from the global rule list on each read. RulesCount, which FilterMatch uses, takes
+        /// it once when the view model is made for a listed category.
         /// </summary>
         public long AssociatedRulesCount
         {

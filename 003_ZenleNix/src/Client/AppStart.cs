@@ -88,6 +88,11 @@ namespace ZenleNix.Client
 		/// </summary>
 		public const string PARAMETER_SERVICE_RESET = "reset";
 
+		/// <summary>
+		/// relaunch by the control center itself (elevated or not) - opens the window
+		/// </summary>
+		public const string PARAMETER_ADMIN = "/admin";
+
 		public class Parameters
 		{
 			public enum ArgType
@@ -122,8 +127,8 @@ namespace ZenleNix.Client
 			bool allArgsValid = true;
 			if (args.Length >= 1)
 			{
-				// Every argument has to be a known /service: action; one unknown argument makes
-				// the result false, and the last valid action wins.
+				// Every argument has to be a known /service: action or /admin; one unknown argument
+				// makes the result false, and the last valid action wins.
 				foreach (string arg in args)
 				{
 					string value = "";
@@ -149,7 +154,7 @@ namespace ZenleNix.Client
 								break;
 						}//end switch
 					}
-					else
+					else if (!GetArgument(arg, PARAMETER_ADMIN))
 						allArgsValid = false;
 				}
 			}//end if

@@ -57,6 +57,9 @@ namespace ZenleNix.ControlCenter.UI_Elements.Controls
         {
             InitializeComponent();
 
+            // The items show the texts that ComboBox_SelectionChanged looks up.
+            foreach (string text in timeSpanSelectedList.Keys)
+                this.LastAccessedFilter.Items.Add(new ComboBoxItem { Content = text });
             MakeComboBoxMaxItemWidth(this.LastAccessedFilter);
         }
 
