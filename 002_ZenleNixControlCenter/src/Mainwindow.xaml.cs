@@ -55,6 +55,7 @@ namespace ZenleNix.ControlCenter
         #region Stats
 
         private DashboardStatistics DashboardStatistics = new DashboardStatistics();
+        private Statistics.TopStats TopStats = new Statistics.TopStats();
 
         #endregion
 
@@ -1190,6 +1191,7 @@ namespace ZenleNix.ControlCenter
 
             var isRunning = service.IsRunning;
             ServiceSlider.IsChecked = isRunning;
+            ServiceStatus.UpdateStatus();
             // The status text is visible only while the service runs.
             Status.Visibility = isRunning ? Visibility.Visible : Visibility.Hidden;
             Rule_UpdateButtons();
@@ -2159,6 +2161,8 @@ namespace ZenleNix.ControlCenter
             // Loads the current data once at startup; the watcher set up below only reports later
             // changes.
             OnStatsDBChanged();
+            // After the load above, so the recently allowed addresses come from a filled log.
+            TopStats.Init(Stats, LogWatcher);
 
             FileWatcher.Init(Client.SQL.StatsDB_Base.Path,
                              Client.SQL.StatsDB_Base.Filename,

@@ -39,9 +39,9 @@ namespace ZenleNix.ControlCenter
             InitializeComponent();
 
             Title = process.ProductName;
-            // An undecided program (Enabled null) shows neither choice.
             Allow.IsChecked = ( process.Enabled == true );
             Block.IsChecked = ( process.Enabled == false );
+            Undecided.IsChecked = ( process.Enabled == null );
         }
 
         //-----
@@ -80,6 +80,8 @@ namespace ZenleNix.ControlCenter
                 Process.Enabled = true;
             else if( Block.IsChecked == true )
                 Process.Enabled = false;
+            else
+                Process.Enabled = null;
             Globals.Processes.UpdateProcess( Process );
 
             // Rules switched back to where they were need no write.

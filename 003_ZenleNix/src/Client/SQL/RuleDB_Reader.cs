@@ -81,7 +81,7 @@ namespace ZenleNix.Client.SQL
             {
                 Version version;
                 Version.TryParse(SafeGetString(reader, "version"), out version);
-                var process = new Process(SafeGetString(reader, "path"), SafeGetString(reader, "productname"), SafeGetString(reader, "description"), version ?? new Version());
+                var process = new Process(SafeGetString(reader, "path") ?? "", SafeGetString(reader, "productname") ?? "", SafeGetString(reader, "description") ?? "", version ?? new Version());
                 process.Guid = SafeGetGUID(reader, "guid");
                 process.Enabled = SafeGetBoolWithNull(reader, "enabled");
                 return SetDates(process, reader);
