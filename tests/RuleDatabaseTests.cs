@@ -11,7 +11,7 @@ namespace ZenleNix.Tests
 {
     public class RuleDatabaseTests
     {
-        private static string InitDatabase()
+        internal static string InitDatabase()
         {
             string folder = TestFolder.Use();
             using (var writer = new RuleDB_Writer())
@@ -144,7 +144,7 @@ namespace ZenleNix.Tests
             stats = new RulesExchange().ImportExistingSource(Globals.Sources.GetByGUID(source.Guid), false);
             Assert.Equal(1, stats.RulesRemoved);
             Globals.Init();
-            Assert.Equal("ads.example.com", Globals.Rules.Single().Pattern);
+            Assert.Equal("ads.example.com/@", Globals.Rules.Single().Pattern);
 
             Assert.Throws<RulesExchange.SourceAlreadyExists_Exception>(() => new RulesExchange().ImportSourceFromFile(new Source { SourceStorageLocation = Source.StorageLocation.Imported, Path = file }));
         }

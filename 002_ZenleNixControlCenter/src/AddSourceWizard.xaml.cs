@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using ZenleNix.Client;
 using ZenleNix.ControlCenter.Logic;
 using ZenleNix.Core;
 
@@ -104,6 +105,30 @@ namespace ZenleNix.ControlCenter
             {
                 ErrorText.Text = string.Join( "\n", SourceEditVM.GetErrors( null ).Cast<string>() );
                 return;
+            }
+
+            // A new rules file or web list brings its rules now: checked, then imported from the
+            // same download with its categories named after the source. The source row is written
+            // by the import, so the caller's InsertUserSource finds it and adds no second one.
+            if( IsAddingItem && SourceEditVM.SourceStorageLocation != Source.StorageLocation.Local )
+            {
+                try
+                {
+                    var re = new RulesExchange();
+                    re.CheckSource( SourceEditVM.Source );
+                    re.OverrideNameAndCommentOfCategories( SourceEditVM.Source.Name, SourceEditVM.Source.Comment );
+                    re.ImportSource( SourceEditVM.Source, true );
+                }
+                catch( RulesExchange.SourceAlreadyExists_Exception )
+                {
+                    ErrorText.Text = Properties.Resources.ImportFile_Msg_Exception_SourceAlreadyExists;
+                    return;
+                }
+                catch
+                {
+                    ErrorText.Text = Properties.Resources.ImportFile_Msg_Error;
+                    return;
+                }
             }
 
             OnSuccess?.Invoke( SourceEditVM, IsAddingItem );

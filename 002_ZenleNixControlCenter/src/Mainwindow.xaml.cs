@@ -468,13 +468,17 @@ namespace ZenleNix.ControlCenter
             {
                 Log.Debug("Edit multiple user rules in rule set");
 
+                // The dialog showed the first rule's processes; ticks changed there go to all rules.
+                var firstRuleVM = RuleDataGrid.SelectedItems.Cast<Rule_ViewModel>().FirstOrDefault();
+                var processesChanged = firstRuleVM != null && !ruleEditVM.Rule.Process_Guid_List.SequenceEqual(firstRuleVM.Rule.Process_Guid_List);
+
                 // This applies to the rows selected when the dialog reports success. The dialog is
                 // opened with Show, so the selection can change while it is open.
                 foreach (Rule_ViewModel ruleVM in RuleDataGrid.SelectedItems)
                 {
-                    // Only Enabled, Action, Category and Comment are copied. A null value, or an
-                    // Action of 0, marks a mixed field and leaves each rule's own value. Pattern,
-                    // IsRegEx and Source are never changed here.
+                    // Only Enabled, Action, Category and Comment are copied, and the processes when
+                    // changed. A null value, or an Action of 0, marks a mixed field and leaves each
+                    // rule's own value. Pattern, IsRegEx and Source are never changed here.
                     if (ruleEditVM.Rule.Enabled != null)
                         ruleVM.Rule.Enabled = ruleEditVM.Rule.Enabled;
                     if (ruleEditVM.Rule.Action != 0)
@@ -483,6 +487,8 @@ namespace ZenleNix.ControlCenter
                         ruleVM.Rule.Category = ruleEditVM.Rule.Category;
                     if (ruleEditVM.Rule.Comment != null)
                         ruleVM.Rule.Comment = ruleEditVM.Rule.Comment;
+                    if (processesChanged)
+                        ruleVM.Rule.Process_Guid_List = new List<Guid>(ruleEditVM.Rule.Process_Guid_List);
                     Globals.Rules.UpdateUserRule(ruleVM.Rule);
                 }
 
@@ -577,8 +583,9 @@ namespace ZenleNix.ControlCenter
                 // fields on that clone, never set them.
                 if (index == 0)
                 {
-                    // Get from first rule
+                    // Get from first rule, with a process list of its own
                     showRule = (Rule)curRuleVM.Rule.Clone();
+                    showRule.Process_Guid_List = new List<Guid>(showRule.Process_Guid_List);
                 }
                 else
                 {

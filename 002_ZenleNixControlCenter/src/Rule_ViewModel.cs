@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 using MicroMVVM;
 
@@ -450,9 +451,10 @@ namespace ZenleNix.ControlCenter
         public object Clone()
         {
             Rule_ViewModel RuleNew = (Rule_ViewModel)MemberwiseClone();
-            // The shallow copy carries Hits and Date_LastAccessed. Rule is cloned so edits on the
-            // copy stay separate.
+            // The shallow copy carries Hits and Date_LastAccessed. Rule is cloned, with a process
+            // list of its own, so edits on the copy stay separate.
             RuleNew.Rule = this.Rule.Clone() as Rule;
+            RuleNew.Rule.Process_Guid_List = new List<Guid>(this.Rule.Process_Guid_List);
             return RuleNew;
         }
 

@@ -257,9 +257,11 @@ namespace ZenleNix.ControlCenter
         public object Clone()
         {
             // MemberwiseClone copies Hits and Date_LastAccessed. Source is then replaced by
-            // Source.Clone(); if that result is not a Source, the as-cast leaves it null.
+            // Source.Clone(); if that result is not a Source, the as-cast leaves it null. The
+            // schedule, which the wizard's combo edits, gets its own object.
             Source_ViewModel sourceVM = (Source_ViewModel)this.MemberwiseClone();
             sourceVM.Source = this.Source.Clone() as Source;
+            sourceVM.Source.SourceSchedule = new Source.Schedule { ScheduleOccurence = this.Source.SourceSchedule.ScheduleOccurence };
             return sourceVM;
         }
 

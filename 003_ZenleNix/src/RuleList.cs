@@ -428,10 +428,13 @@ namespace ZenleNix
     {
       using (var writer = new RuleDB_Writer())
       {
-        // Only the database row is written; the list entry is assumed to be the same object
-        // already changed by the caller.
         writer.UpdateRule(rule);
       }
+      // An edited clone (the rule dialog's) takes the place of the listed rule with its Guid; a
+      // listed rule passed itself leaves the list untouched for the service's readers.
+      int index = FindIndex(p => p.Guid == rule.Guid);
+      if (index >= 0 && this[index] != rule)
+        this[index] = rule;
     }
 
     public bool DeleteDB()

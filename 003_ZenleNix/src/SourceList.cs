@@ -69,6 +69,13 @@ namespace ZenleNix
 			{
 				rw.UpdateSource(source);
 			}
+			// An edited clone (the source wizard's) takes the place of the listed source, also in
+			// its rules.
+			int index = FindIndex(p => p.Guid == source.Guid);
+			if (index >= 0)
+				this[index] = source;
+			foreach (Rule rule in AssociatedRules(source.Guid))
+				rule.Source = source;
 		}
 
 		public void RemoveSource(Source source)

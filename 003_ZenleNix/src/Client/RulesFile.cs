@@ -9,6 +9,8 @@ namespace ZenleNix.Client
 	/// source. Empty lines and lines starting with '#' are skipped. The rules go into a category
 	/// named after the source (its name, else the file name); a category of that name and comment
 	/// that already exists is taken again, so reloading the file adds no second one.
+	/// A line without a path becomes the pattern of the whole host, host + "/@"
+	/// (DomainPath.CreatePattern); a line with a path keeps its own pattern.
 	/// </summary>
 	public class RulesFile
 	{
@@ -26,7 +28,7 @@ namespace ZenleNix.Client
 			{
 				string pattern = line.Trim();
 				if (pattern.Length > 0 && !pattern.StartsWith("#"))
-					ruleSet.Rules.Add(new Rule(pattern, category, source, RuleAction.BlockedHost));
+					ruleSet.Rules.Add(new Rule(pattern.Contains("/") ? pattern : DomainPath.CreatePattern(pattern, false), category, source, RuleAction.BlockedHost));
 			}
 			return ruleSet;
 		}
