@@ -104,7 +104,8 @@ namespace ZenleNix.ControlCenter
 
         public void RestartAsAdmin()
         {
-            ZenleNix.Client.Helper.ProcessStart.StartApp(true, Args);
+            if (ZenleNix.Client.Helper.ProcessStart.StartApp(true, Args))
+                Shutdown();
         }
 
         private bool DatabasesExist()

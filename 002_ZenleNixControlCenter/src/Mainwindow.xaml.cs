@@ -1446,11 +1446,11 @@ namespace ZenleNix.ControlCenter
 
             if (updateDataFromInput)
             {
-                Config.Settings.IP[0] = Convert.ToInt16(IP1.Text);
-                Config.Settings.IP[1] = Convert.ToInt16(IP2.Text);
-                Config.Settings.IP[2] = Convert.ToInt16(IP3.Text);
-                Config.Settings.IP[3] = Convert.ToInt16(IP4.Text);
-                Config.Settings.HttpPort = Convert.ToInt32(Port.Text);
+                Config.UpdateSetting(ref Config.Settings.IP[0], Convert.ToInt16(IP1.Text));
+                Config.UpdateSetting(ref Config.Settings.IP[1], Convert.ToInt16(IP2.Text));
+                Config.UpdateSetting(ref Config.Settings.IP[2], Convert.ToInt16(IP3.Text));
+                Config.UpdateSetting(ref Config.Settings.IP[3], Convert.ToInt16(IP4.Text));
+                Config.UpdateSetting(ref Config.Settings.HttpPort, Convert.ToInt32(Port.Text));
                 Config.Save(false);
             }
             else
@@ -1483,7 +1483,7 @@ namespace ZenleNix.ControlCenter
         {
             // The checkbox raises Click rather than Checked, so setting IsChecked from code in
             // Init_All does not land here.
-            Config.Settings.UseCustomIPConfiguration = UseCustomIPConfiguration.IsChecked == true;
+            Config.UpdateSetting(ref Config.Settings.UseCustomIPConfiguration, UseCustomIPConfiguration.IsChecked == true);
             Config.Save(false);
             // After saving, the boxes are refilled from Config, so they show the stored values.
             UpdateProxyConfiguration(false);

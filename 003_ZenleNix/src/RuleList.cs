@@ -434,9 +434,26 @@ namespace ZenleNix
       }
     }
 
+    /// <summary>
+    /// Deletes the rule database file once the service is stopped; its next start creates a new
+    /// one with the default category and the built-in sources. Readers and writers here are
+    /// disposed after each use; commands they left undisposed are finalized first, which closes
+    /// the file.
+    /// </summary>
     public bool DeleteDB()
     {
-      return false;
+      try
+      {
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        File.Delete(RuleDB_Base.Path + RuleDB_Base.Filename);
+      }
+      catch (Exception ex)
+      {
+        Log.Error(ex, "Error while deleting the rule database");
+        return false;
+      }
+      return true;
     }
 
   }

@@ -14,13 +14,18 @@ namespace ZenleNix.Client
 		private const int MAXRETRYCOUNT = 10;
 
 		/// <summary>
-		/// Creates the file (and its folder) or empties it, and lets the built-in Users group modify
-		/// it. Where the system keeps no Windows access rules the file is left with its default rights.
+		/// Creates the file (and its folder) or empties it. A file it creates gets a rule that lets the
+		/// built-in Users group modify it; an existing file keeps its rules, which only its owner or an
+		/// administrator may change. Where the system keeps no Windows access rules the file is left
+		/// with its default rights.
 		/// </summary>
 		public static FileStream CreateTextWithUserAccess(string path)
 		{
 			Directory.CreateDirectory(Path.GetDirectoryName(path));
+			bool created = !File.Exists(path);
 			FileStream stream = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.None);
+			if (!created)
+				return stream;
 			try
 			{
 				FileSecurity security = File.GetAccessControl(path);

@@ -34,6 +34,10 @@ namespace ZenleNix.Client.SQL
         public StatsDB_Reader():
             base(true){}
 
+        // DeleteLogEntries writes through one of these; the public reader is read-only.
+        private StatsDB_Reader(bool readOnly):
+            base(readOnly){}
+
 
         public List<HitStat> GetProcessHitStats()
         {
@@ -619,14 +623,56 @@ namespace ZenleNix.Client.SQL
             return list_domains;
         }
 
+        /// <summary>
+        /// Deletes the log rows older than lastticksrange (a span in ticks back from now, as the
+        /// "Older than" items say), or all rows for -1.
+        /// </summary>
         public bool DeleteLogEntries(long lastticksrange)
         {
-            return false;
+            LogStart();
+            try
+            {
+                using (var writer = new StatsDB_Reader(false))
+                using (var command = new SQLiteCommand("DELETE FROM log", writer.Connection))
+                {
+                    if (lastticksrange > 0)
+                    {
+                        command.CommandText += " WHERE (DATETIME(date_created) < DATETIME(@maxtimestamp))";
+                        DateTime time = DateTime.Now.Subtract(TimeSpan.FromTicks(lastticksrange));
+                        command.Parameters.Add(new SQLiteParameter("@maxtimestamp", time.ToUniversalTime()));
+                    }
+                    command.ExecuteNonQuery();
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, "Error while deleting log entries");
+                return false;
+            }
+            LogFinish();
+            return true;
         }
 
+        /// <summary>
+        /// Deletes the statistics database file once the service is stopped; its next start
+        /// creates a new one. Commands that readers left undisposed keep the file open until they
+        /// are finalized, hence the collection after this reader's own connection is closed.
+        /// </summary>
         public bool DeleteDB()
         {
-            return false;
+            try
+            {
+                Dispose();
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                System.IO.File.Delete(Path + Filename);
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, "Error while deleting the statistics database");
+                return false;
+            }
+            return true;
         }
     }
 }
