@@ -50,7 +50,8 @@ namespace ZenleNix.Tests
             closed.DecodeResult(new UserTrainingResult().EncodeResult());
             Assert.Equal(UserTrainingResult.UserChoiceEnum.RALDEVEX_Command_Ignore, closed.UserChoice);
             Assert.Equal(UserTrainingResult.UserChoiceEnum.RALDEVEX_Command_Allow_SSL, UserTrainingResult.UserChoiceEnum.Allow);
-            Assert.Equal(UserTrainingResult.UserChoiceEnum.RALDEVEX_Command_Block, UserTrainingResult.UserChoiceEnum.Deny);
+            // The dialogs' Block (Deny) reaches the service as the choice that writes a block rule.
+            Assert.Equal(UserTrainingResult.UserChoiceEnum.RALDEVEX_Command_Allow_All, UserTrainingResult.UserChoiceEnum.Deny);
         }
     }
 }

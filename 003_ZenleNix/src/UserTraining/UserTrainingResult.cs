@@ -13,8 +13,8 @@ namespace ZenleNix.UserTraining.Logic
             RALDEVEX_Command_Allow_SSL = 1,
             Allow = RALDEVEX_Command_Allow_SSL,
             RALDEVEX_Command_Block = 2,
-            Deny = RALDEVEX_Command_Block,
-            RALDEVEX_Command_Allow_All = 3
+            RALDEVEX_Command_Allow_All = 3,
+            Deny = RALDEVEX_Command_Allow_All
         }
 
         private const uint FLAG_ALLHOSTS = 0x100;

@@ -43,8 +43,8 @@ namespace ZenleNix.Service
         }
 
         /// <summary>
-        /// Order is HTTPS block, then process settings, then rules, then training. ObjectNotFound
-        /// means no decision was made.
+        /// Order is HTTPS block, then the program question, then process settings, then rules, then
+        /// training. ObjectNotFound means no decision was made.
         /// </summary>
         public RuleAction Check(string host, int port, bool sslConnection, string requestedPath, string referrer)
         {
@@ -62,7 +62,9 @@ namespace ZenleNix.Service
             }
             else
             {
-                RuleAction result = CheckProcessesAndRules();
+                RuleAction result = AskUserProcess();
+                if (result == RuleAction.ObjectNotFound)
+                    result = CheckProcessesAndRules();
                 if (result != RuleAction.ObjectNotFound)
                 {
                     return result;
@@ -152,6 +154,42 @@ namespace ZenleNix.Service
 
 
 
+        /// <summary>
+        /// The program question, asked before the rules about a known process that is neither
+        /// allowed nor blocked. ObjectNotFound leaves the decision to the processes and rules.
+        /// </summary>
+        private RuleAction AskUserProcess()
+        {
+            Core.Process p = Globals.Processes.Find(RequestingProcessGuid);
+            if (!Config.Settings.UserTrainingMode_Process || p == null || p.Enabled.HasValue)
+            {
+                return RuleAction.ObjectNotFound;
+            }
+            lock (userTrainingDialogLock)
+            {
+                // Another request of the process may have had it decided while this one waited.
+                return p.Enabled.HasValue ? RuleAction.ObjectNotFound : SetProcessEnabled(p, new UserFeedback().AskUser(p, TimeStamp));
+            }
+        }
+
+        /// <summary>
+        /// Allow or Block (Deny) decides the process in memory and in the database; Ignore, or the
+        /// Block of a dialog that could not be started, leaves it undecided.
+        /// </summary>
+        private RuleAction SetProcessEnabled(Core.Process p, UserTrainingResult utr)
+        {
+            if (utr.UserChoice != UserTrainingResult.UserChoiceEnum.Allow && utr.UserChoice != UserTrainingResult.UserChoiceEnum.Deny)
+            {
+                return RuleAction.ObjectNotFound;
+            }
+            p.Enabled = (utr.UserChoice == UserTrainingResult.UserChoiceEnum.Allow);
+            using (RuleDB_Writer ruleWriter = new RuleDB_Writer())
+            {
+                ruleWriter.SetProcessEnabled(p.Guid, p.Enabled);
+            }
+            return p.Enabled.Value ? RuleAction.Process_Allowed : RuleAction.Process_Blocked;
+        }
+
         private RuleAction CheckRules()
         {
             if (!Config.Settings.EnableRules)
@@ -210,14 +248,15 @@ namespace ZenleNix.Service
                                                        SSLConnection,
                                                        TimeStamp);
 
-            // A dialog app that cannot be started also arrives here as Block.
+            // Only a dialog app that cannot be started arrives here as Block; the dialog's Block (Deny)
+            // is Allow_All and writes a block rule below.
             if (utr.UserChoice == UserTrainingResult.UserChoiceEnum.RALDEVEX_Command_Block)
             {
-                return RuleAction.Rule_Blocked; //User chooses "Block"
+                return RuleAction.Rule_Blocked;
             }
             else if (utr.UserChoice == UserTrainingResult.UserChoiceEnum.RALDEVEX_Command_Allow_SSL || utr.UserChoice == UserTrainingResult.UserChoiceEnum.RALDEVEX_Command_Allow_All)
             {
-                //User chooses "Allow"
+                //User chooses "Allow" or "Block"
                 Rule nr = new Rule(DomainPath.CreatePattern(Host, utr.AllHosts), Globals.DefaultCategory, Globals.UserTrainingSource, (utr.UserChoice == UserTrainingResult.UserChoiceEnum.RALDEVEX_Command_Allow_SSL) ? RuleAction.Rule_Allowed : RuleAction.Rule_Blocked, Referrer);
 
                 // AllConnections switches the whole process instead of adding a host rule. Both

@@ -48,7 +48,19 @@ namespace ZenleNix.Service.User_Interaction
                                                  ssl,
                                                  debugInfo,
                                                  timeStamp);
+            return Ask(arguments);
+        }
 
+        /// <summary>
+        /// The program question about a process that is neither allowed nor blocked.
+        /// </summary>
+        public UserTrainingResult AskUser(Core.Process process, DateTime timeStamp)
+        {
+            return Ask(new AppStartUserTraining().CreateStartArgument(process, timeStamp));
+        }
+
+        private UserTrainingResult Ask(string arguments)
+        {
             UserTrainingResult utr = new UserTrainingResult();
 
             uint exitCode = 0;
