@@ -160,8 +160,12 @@ namespace ZenleNix.Service
         /// </summary>
         private RuleAction AskUserProcess()
         {
+            if (!Config.Settings.UserTrainingMode_Process)
+            {
+                return RuleAction.ObjectNotFound;
+            }
             Core.Process p = Globals.Processes.Find(RequestingProcessGuid);
-            if (!Config.Settings.UserTrainingMode_Process || p == null || p.Enabled.HasValue)
+            if (p == null || p.Enabled.HasValue)
             {
                 return RuleAction.ObjectNotFound;
             }
