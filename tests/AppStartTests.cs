@@ -64,5 +64,21 @@ namespace ZenleNix.Tests
             Assert.False(new AppStartUserTraining().ParseParameters(new[] { "/type:host", "/port:80" }));
             Assert.False(new AppStartUserTraining().ParseParameters(new[] { "/type:dialog" }));
         }
+
+        [Fact]
+        public void ProgramWithoutVersionInformationIsAskedWithItsPath()
+        {
+            RuleDatabaseTests.InitDatabase();
+            // The test host's executable (mono-sgen under Mono) has no version resource.
+            var process = Globals.Processes.MapPIDtoProcess(System.Diagnostics.Process.GetCurrentProcess().Id);
+            var parser = new AppStartUserTraining();
+            Assert.True(parser.ParseParameters(Split(parser.CreateStartArgument(process, DateTime.Now))));
+            Assert.Equal(process.Path, parser.Param.ProcessPath);
+
+            // The host question, with the process fields as UserFeedback.AskUser passes them.
+            parser = new AppStartUserTraining();
+            Assert.True(parser.ParseParameters(Split(parser.CreateStartArgument("example.com", "www", "", process.ProductName, process.Path, process.Description, false, "", DateTime.Now))));
+            Assert.Equal(process.Path, parser.Param.ProcessPath);
+        }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Xml.Serialization;
 using Xunit;
 using ZenleNix.Client;
 using ZenleNix.Client.SQL;
@@ -45,6 +46,33 @@ namespace ZenleNix.Tests
             var missing = new Source { Path = folder + "missing.txt", SourceStorageLocation = Source.StorageLocation.ExternalFile };
             Assert.ThrowsAny<Exception>(() => new RulesExchange().CheckSource(missing));
             Assert.Equal(4, Globals.Sources.Count);
+        }
+
+        [Fact]
+        public void RuleSetNamingANewProgramAddedInTheWizardBringsTheProgram()
+        {
+            string folder = RuleDatabaseTests.InitDatabase();
+            var process = new Process(@"C:\Apps\mail.exe", "Mail", "Mail client", new Version(2, 0));
+            var category = new Category("Mail", "exported");
+            var ruleSet = new RuleSet();
+            ruleSet.Categories.Add(category);
+            ruleSet.Processes.Add(process);
+            ruleSet.Rules.Add(new Rule("tracker.example.com/@", category, null, RuleAction.BlockedHost));
+            ruleSet.Rules[0].Process_Guid_List.Add(process.Guid);
+            string file = folder + "mail.xml";
+            using (FileStream stream = File.Open(file, FileMode.Create))
+                new XmlSerializer(typeof(RuleSet)).Serialize(stream, ruleSet);
+            var source = new Source(Source.CreatorType.Private_User) { Name = "Mail rules", Path = file, SourceStorageLocation = Source.StorageLocation.ExternalFile };
+
+            var re = new RulesExchange();
+            Assert.Equal(1, re.CheckSource(source).ProcessesAdded);
+            Assert.Empty(Globals.Processes);
+            re.ImportSource(source, true);
+            Globals.Sources.InsertUserSource(source);
+
+            Globals.Init();
+            Assert.Equal(@"C:\Apps\mail.exe", Globals.Processes.Find(process.Guid).Path);
+            Assert.Equal(new[] { process.Guid }, Globals.Rules.FindByPattern("tracker.example.com/@").Process_Guid_List);
         }
 
         [Fact]

@@ -155,7 +155,7 @@ namespace ZenleNix
     /*
     * Try to add a new process to the list and also to the database.
     * Return false, if process could not be added or is another process exist.
-    * On true, addedOrExistingProcess is the process entry that was added.
+    * On true, addedOrExistingProcess is the process entry that was (or, on a check, would be) added.
     */
     public bool TryAddProcess(Process newProcess, out Process addedOrExistingProcess, bool checkValidityOnly)
     {
@@ -170,6 +170,7 @@ namespace ZenleNix
       if (addedOrExistingProcess != null)
         return false; //duplicate path
 
+      addedOrExistingProcess = newProcess;
       if (!checkValidityOnly)
       {
         using (var wr = new RuleDB_Writer())
@@ -177,7 +178,6 @@ namespace ZenleNix
           wr.InsertProcess(newProcess);
         }
         Add(newProcess);
-        addedOrExistingProcess = newProcess;
       }
       return true;
     }
@@ -221,7 +221,7 @@ namespace ZenleNix
         }
       }
 
-      return new Process(Path, productName, description, version);
+      return new Process(Path, productName ?? "", description ?? "", version);
     }
 
     public void DeleteProcess(Process Process)
