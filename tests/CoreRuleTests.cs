@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using ZenleNix.Core;
 using Xunit;
 
@@ -75,6 +76,16 @@ namespace ZenleNix.Tests
             process.Enabled = true;
             Assert.Equal(Process.Export_GetHeader().Split(';').Length, 7);
             Assert.StartsWith("browser.exe;/apps/browser.exe;Browser;Web;True;1.2;", process.Export_ConvertToLine());
+            Assert.StartsWith("tool.exe;/apps/tool.exe;Tool;Cli;;2.0;", new Process("/apps/tool.exe", "Tool", "Cli", new Version(2, 0)).Export_ConvertToLine());
+        }
+
+        [Fact]
+        public void CategoriesWithTheSameGuidAreOneKey()
+        {
+            var category = new Category("News", "");
+            var copy = new Category(category.Guid, "News");
+            Assert.Equal(category, copy);
+            Assert.Single(new HashSet<Category> { category, copy });
         }
     }
 }

@@ -76,9 +76,10 @@ namespace ZenleNix.Core
 
 		protected static string EscapedString ( object value, bool valueWillFollow = true )
 		{
-			string s = value.ToString();
-			// If there is a space, quote the value
-			if ( s.IndexOf(' ') >= 0 )
+			// A null value, e.g. an undecided Enabled, gives an empty column
+			string s = value == null ? "" : value.ToString();
+			// If there is a space or a semicolon, quote the value
+			if ( s.IndexOf(' ') >= 0 || s.IndexOf(';') >= 0 )
 			{
 				// Inner quotes are not escaped, so a value holding '"' yields an ambiguous string.
 				s = '"' + s + '"';

@@ -131,7 +131,7 @@ namespace ZenleNix.Core
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return Guid.GetHashCode();
         }
     }
 }

@@ -40,10 +40,10 @@ namespace ZenleNix.Core
 
         /// <summary>
         /// CheckPattern keeps this current whenever Pattern or IsRegEx changes through their
-        /// setters.
+        /// setters. It starts false, as the pattern starts empty.
         /// </summary>
         [XmlIgnore]
-        public bool IsPatternValid = true;
+        public bool IsPatternValid = false;
 
         private string _Pattern = "";
         public string Pattern
@@ -198,7 +198,7 @@ namespace ZenleNix.Core
                 {
                     IsPatternValid = !string.IsNullOrEmpty(Pattern);
                     // A wildcard pattern must be non-empty and free of spaces.
-                    IsPatternValid &= !Pattern.Contains(' ');
+                    IsPatternValid = IsPatternValid && !Pattern.Contains(' ');
                 }
             }
             catch
