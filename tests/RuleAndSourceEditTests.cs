@@ -88,6 +88,8 @@ namespace ZenleNix.Tests
             Guid process = Guid.NewGuid();
             edited.Rule.Process_Guid_List.Add(process);
             Assert.Empty(rule.Process_Guid_List);
+            // The process dialog's rows copy their rule too.
+            Assert.NotSame(rule, new ProcessRule_ViewModel(rule, new Process()).DeepCopy().Rule);
 
             // OK: ProcessRuleDialogResult writes the clone; the grid's row then holds it.
             Globals.Rules.UpdateUserRule(edited.Rule);

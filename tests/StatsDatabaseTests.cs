@@ -62,6 +62,15 @@ namespace ZenleNix.Tests
             using (var reader = new StatsDB_Reader())
                 stats = reader.GetAccessStats();
             Assert.Equal(new long[] { 2, 2, 1000 }, new[] { stats.AllowedHosts, stats.BlockedHosts, stats.BytesIn });
+
+            // One reader called again adds the new batch to its totals, the per-process ones too.
+            using (var reader = new StatsDB_Reader())
+            {
+                reader.GetAccessStats();
+                Write(new List<BufferedLogEntry> { Entry("h.example", RuleAction.Allow, Mailer, now) });
+                stats = reader.GetAccessStats();
+            }
+            Assert.Equal(new long[] { 3, 1, 1 }, new[] { stats.AllowedHosts, stats.AllowedByProcesses, stats.BlockedByProcesses });
         }
 
         [Fact]

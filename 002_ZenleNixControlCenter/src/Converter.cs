@@ -27,10 +27,10 @@ namespace ZenleNix.ControlCenter
                     formatstring = string.Format("{0,-2:f} {1}", fBytes, aSizeSufix[iLevel]);
                 else
                 {
-                    // iDecimalPlaces becomes the alignment width of the format item, for example
-                    // "{0,-3:f} {1}".
+                    // iDecimalPlaces becomes the precision of the format item, for example
+                    // "{0,-2:f3} {1}".
                     var ds = string.Format("{0}", iDecimalPlaces);
-                    ds = "{0,-" + ds + ":f} {1}";
+                    ds = "{0,-2:f" + ds + "} {1}";
                     formatstring = string.Format(ds, fBytes, aSizeSufix[iLevel]);
                 }
                 return formatstring;

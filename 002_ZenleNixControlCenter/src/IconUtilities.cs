@@ -12,7 +12,7 @@ namespace ZenleNix.ControlCenter
   {
     public static ImageSource ToImageSource( this Icon icon )
     {
-      Bitmap bitmap       = icon.ToBitmap();
+      using Bitmap bitmap = icon.ToBitmap();
       // GetHbitmap creates a GDI object that the caller owns. It is freed below only after the WPF
       // image has been built from it.
       IntPtr hBitmap      = bitmap.GetHbitmap();

@@ -80,9 +80,11 @@ namespace ZenleNix.ControlCenter
                     // Update old entries, where byte information was missing before
                     foreach (var p in accessLogList_TailTheLog)
                     {
-                        // Every row being refreshed must appear in the new result; Find returns
-                        // null for a row it cannot find.
+                        // A row that the new result no longer holds (e.g. it fell outside the time
+                        // span) keeps its missing byte counts.
                         var item = AccessLogList.Find(z => z.RowID == p.RowID);
+                        if (item == null)
+                            continue;
                         p.BytesIn = item.BytesIn;
                         p.BytesOut = item.BytesOut;
                     }

@@ -714,6 +714,10 @@ namespace ZenleNix.ControlCenter
                             importStats.RulesAdded);
                     MessageBoxEx.Show(result, Properties.Resources.ImportFile_Msg_Title, MessageBoxButton.OK, MessageBoxImage.Information);
                 }
+                else
+                {
+                    MessageBoxEx.Show(Properties.Resources.ImportFile_Msg_Error, Properties.Resources.ImportFile_Msg_Title, MessageBoxButton.OK, MessageBoxImage.Error);
+                }
             }
             catch (RulesExchange.SourceAlreadyExists_Exception)
             {
@@ -1378,16 +1382,15 @@ namespace ZenleNix.ControlCenter
             Config.UpdateSetting(ref Config.Settings.SetProxySystemWide, SetProxySystemWide.IsChecked);
             Config.UpdateSetting(ref Config.Settings.UseSameProxyForAllProtocols, UseSameProxyForAllProtocols.IsChecked);
 
-            // The MaxLogRows_All text means no limit and is stored as -1. Any other text goes
-            // through Convert.ToInt32, which throws on text that is not a whole number, an empty
-            // box included.
+            // The MaxLogRows_All text means no limit and is stored as -1. Any other text is stored
+            // only when it is a whole number; an empty box or other text keeps the stored value.
             if (MaxLogRows.Text == ZenleNix.ControlCenter.Properties.Resources.MaxLogRows_All)
             {
                 Config.UpdateSetting(ref Config.Settings.MaxLogRows, -1);
             }
-            else
+            else if (Int32.TryParse(MaxLogRows.Text, out int maxLogRows))
             {
-                Config.UpdateSetting(ref Config.Settings.MaxLogRows, Convert.ToInt32(MaxLogRows.Text));
+                Config.UpdateSetting(ref Config.Settings.MaxLogRows, maxLogRows);
             }
 
             UpdateSettingsControls();
@@ -1445,8 +1448,7 @@ namespace ZenleNix.ControlCenter
         /// <summary>
         /// With true, the four address boxes and the port are copied into Config and saved; with
         /// false, the boxes are filled from Config. Each box holds one octet as text, so "192" is
-        /// stored as 192. Convert.ToInt16 and Convert.ToInt32 throw on text that is not a whole
-        /// number.
+        /// stored as 192. A box whose text is not a whole number leaves its stored value as it was.
         /// </summary>
         private void UpdateProxyConfiguration(bool updateDataFromInput)
         {
@@ -1455,11 +1457,16 @@ namespace ZenleNix.ControlCenter
 
             if (updateDataFromInput)
             {
-                Config.UpdateSetting(ref Config.Settings.IP[0], Convert.ToInt16(IP1.Text));
-                Config.UpdateSetting(ref Config.Settings.IP[1], Convert.ToInt16(IP2.Text));
-                Config.UpdateSetting(ref Config.Settings.IP[2], Convert.ToInt16(IP3.Text));
-                Config.UpdateSetting(ref Config.Settings.IP[3], Convert.ToInt16(IP4.Text));
-                Config.UpdateSetting(ref Config.Settings.HttpPort, Convert.ToInt32(Port.Text));
+                if (Int16.TryParse(IP1.Text, out short ip1))
+                    Config.UpdateSetting(ref Config.Settings.IP[0], ip1);
+                if (Int16.TryParse(IP2.Text, out short ip2))
+                    Config.UpdateSetting(ref Config.Settings.IP[1], ip2);
+                if (Int16.TryParse(IP3.Text, out short ip3))
+                    Config.UpdateSetting(ref Config.Settings.IP[2], ip3);
+                if (Int16.TryParse(IP4.Text, out short ip4))
+                    Config.UpdateSetting(ref Config.Settings.IP[3], ip4);
+                if (Int32.TryParse(Port.Text, out int port))
+                    Config.UpdateSetting(ref Config.Settings.HttpPort, port);
                 Config.Save(false);
             }
             else
@@ -1770,6 +1777,7 @@ namespace ZenleNix.ControlCenter
             }
             catch
             {
+                MessageBoxEx.Show(Properties.Resources.ImportFile_Msg_Error, Properties.Resources.ImportFile_Msg_Title, MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
         #endregion

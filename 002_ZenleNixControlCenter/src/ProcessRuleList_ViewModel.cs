@@ -38,9 +38,9 @@ namespace ZenleNix.ControlCenter
 
         public void Update(bool ReloadRulesFromDB)
         {
-            // With no process selected this returns before Clear, so the rows from the previous
-            // process stay in the list.
-            if (this.ParentProcess == null) { return; };
+            // With no process selected the list is emptied, so no rows of the previous process
+            // stay in it.
+            if (this.ParentProcess == null) { Clear(); return; };
 
             WaitCursor waitCursor = new WaitCursor();
             try

@@ -167,6 +167,11 @@ namespace ZenleNix.ControlCenter
                 if ((this.Rule.Action == RuleAction.Allowed) != value)
                 {
                     this.Rule.Action = value ? RuleAction.Allowed : RuleAction.Blocked;
+                    this.RaisePropertyChanged("IsAllowed");
+                    this.RaisePropertyChanged("IsBlocked");
+                    this.RaisePropertyChanged("AccessType");
+                    this.RaisePropertyChanged("TypeText");
+                    this.RaisePropertyChanged("Icon");
                 }
             }
         }
@@ -183,6 +188,11 @@ namespace ZenleNix.ControlCenter
                 if ((this.Rule.Action == RuleAction.Blocked) != value)
                 {
                     this.Rule.Action = value ? RuleAction.Blocked : RuleAction.Allowed;
+                    this.RaisePropertyChanged("IsAllowed");
+                    this.RaisePropertyChanged("IsBlocked");
+                    this.RaisePropertyChanged("AccessType");
+                    this.RaisePropertyChanged("TypeText");
+                    this.RaisePropertyChanged("Icon");
                 }
             }
         }
@@ -294,9 +304,9 @@ namespace ZenleNix.ControlCenter
             this.Hits = 0;
         }
 
-        public Rule_ViewModel DeepCopy()
+        public ProcessRule_ViewModel DeepCopy()
         {
-            Rule_ViewModel newObj = (Rule_ViewModel) this.MemberwiseClone();
+            ProcessRule_ViewModel newObj = (ProcessRule_ViewModel) this.MemberwiseClone();
             newObj.Rule = this.Rule.Clone() as Rule;
             return newObj;
         }

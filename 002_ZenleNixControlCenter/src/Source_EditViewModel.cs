@@ -161,13 +161,13 @@ namespace ZenleNix.ControlCenter
         public bool CheckProperties()
         {
             // Uses &= rather than && so that every check runs and every property gets its error
-            // state, even after an earlier one fails. DisplayName is checked only by its own
-            // setter.
+            // state, even after an earlier one fails.
             bool inputOK = true;
 
             inputOK &= CheckProperty("SourcePath");
             inputOK &= CheckProperty("SourceURI");
             inputOK &= CheckProperty("SourceID");
+            inputOK &= CheckProperty("DisplayName");
 
             return inputOK;
         }

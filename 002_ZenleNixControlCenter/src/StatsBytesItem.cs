@@ -40,7 +40,8 @@ namespace ZenleNix.ControlCenter
         {
             statsBytesButton = new StatsBytesButton();
             statsBytesButton.Margin = new System.Windows.Thickness(10, 10, 10, 10);
-            statsBytesButton.Logo.Source = new System.Windows.Media.ImageSourceConverter().ConvertFromString(Icon) as System.Windows.Media.ImageSource;
+            if (Icon != null)
+                statsBytesButton.Logo.Source = new System.Windows.Media.ImageSourceConverter().ConvertFromString(Icon) as System.Windows.Media.ImageSource;
             // DisplayName is a format string that receives the byte count as {0}.
             statsBytesButton.Bytes.Text = string.Format(DisplayName, Bytes);
             statsBytesButton.statsBytesItem = this;

@@ -25,6 +25,7 @@ namespace ZenleNix.ControlCenter.UI_Elements.Controls
             add
             {
                 AddHandler(AddClickEvent, value);
+                addclick_handlers++;
                 // Clicks are forwarded only while this flag is set, so the hint does nothing until
                 // a handler is attached.
                 addclick_subscribed = true;
@@ -37,11 +38,12 @@ namespace ZenleNix.ControlCenter.UI_Elements.Controls
             remove
             {
                 RemoveHandler(AddClickEvent, value);
-                addclick_subscribed = false;
+                addclick_subscribed = --addclick_handlers > 0;
             }
         }
 
         private bool addclick_subscribed = false;
+        private int addclick_handlers = 0;
 
         /// <summary>
         /// This method raises the AddClick event

@@ -97,7 +97,7 @@ namespace ZenleNix.ControlCenter.UI_Elements.Controls
                 this.SelectedItem = this.timeSpanSelectedList[selectedColumnName];
                 this.RaiseSelectionChangedEvent();
             }
-            catch (Exception)
+            catch (KeyNotFoundException)
             {
                 return; 
             }

@@ -49,9 +49,9 @@ namespace ZenleNix.Client.SQL
                 // of each process group. The ordering uses that single value.
                 query += " GROUP BY process ORDER BY DATETIME(date_created) DESC";
 
-                SQLiteCommand command = new SQLiteCommand(query, Connection);
+                using SQLiteCommand command = new SQLiteCommand(query, Connection);
 
-                SQLiteDataReader reader = command.ExecuteReader();
+                using SQLiteDataReader reader = command.ExecuteReader();
                 while (reader.Read())
                 {
                     HitStat stat = new HitStat();
@@ -89,7 +89,7 @@ namespace ZenleNix.Client.SQL
                 // a total.
                 query += string.Format(" GROUP BY host, accesstype ORDER BY DATETIME(date_created) DESC");
 
-                SQLiteCommand command = new SQLiteCommand(query, Connection);
+                using SQLiteCommand command = new SQLiteCommand(query, Connection);
                 if (lastticksrange > 0)
                 {
                     // lastticksrange is a span in ticks. For example, TimeSpan.FromHours(1).Ticks
@@ -101,7 +101,7 @@ namespace ZenleNix.Client.SQL
                     command.Parameters.Add(new SQLiteParameter("@mintimestamp", time.ToUniversalTime()));
                 }
 
-                SQLiteDataReader reader = command.ExecuteReader();
+                using SQLiteDataReader reader = command.ExecuteReader();
                 while (reader.Read())
                 {
                     RecentHostsStat stat = new RecentHostsStat();
@@ -207,9 +207,9 @@ namespace ZenleNix.Client.SQL
                 string query;
                 query = "SELECT * FROM view_hitstats";
 
-                SQLiteCommand command = new SQLiteCommand(query, Connection);
+                using SQLiteCommand command = new SQLiteCommand(query, Connection);
 
-                SQLiteDataReader reader = command.ExecuteReader();
+                using SQLiteDataReader reader = command.ExecuteReader();
                 while (reader.Read())
                 {
                     GeneralHitStat stat = new GeneralHitStat();
@@ -309,7 +309,7 @@ namespace ZenleNix.Client.SQL
                 // these as the new bookmark.
                 query += " GROUP BY accesstype"; // we need to get max row id, so accesstype group is applied
 
-                SQLiteCommand command = new SQLiteCommand(query, Connection);
+                using SQLiteCommand command = new SQLiteCommand(query, Connection);
 
                 if (maxrowid == 0)
                 {
@@ -320,7 +320,7 @@ namespace ZenleNix.Client.SQL
                     command.Parameters.Add(new SQLiteParameter("@rowid", maxrowid));
                 }
 
-                SQLiteDataReader reader = command.ExecuteReader();
+                using SQLiteDataReader reader = command.ExecuteReader();
                 while (reader.Read())
                 {
                     long tmp_maxrowid = SafeGetLong(reader, "maxid");
@@ -344,7 +344,7 @@ namespace ZenleNix.Client.SQL
                     // recounted over the whole run and assigned rather than added.
                     string query2 = "SELECT COUNT(DISTINCT process) as processcount FROM log WHERE DATETIME(date_created) >= DATETIME(@mintimestamp)";
 
-                    SQLiteCommand command2 = new SQLiteCommand(query2, Connection);
+                    using SQLiteCommand command2 = new SQLiteCommand(query2, Connection);
                     command2.Parameters.Add(new SQLiteParameter("@mintimestamp", LastServiceStartTime.Value.ToUniversalTime()));
 
                     using (SQLiteDataReader reader2 = command2.ExecuteReader())
@@ -369,8 +369,8 @@ namespace ZenleNix.Client.SQL
             accessStats.BlockedHosts += ruleActionCount[RuleAction.Block_ByUser];
             accessStats.BlockedHosts += ruleActionCount[RuleAction.Block_Default];
 
-            accessStats.AllowedByProcesses = ruleActionCount[RuleAction.Allow_ByUser];
-            accessStats.BlockedByProcesses = ruleActionCount[RuleAction.Block_ByUser];
+            accessStats.AllowedByProcesses += ruleActionCount[RuleAction.Allow_ByUser];
+            accessStats.BlockedByProcesses += ruleActionCount[RuleAction.Block_ByUser];
 
             accessStats.None += ruleActionCount[RuleAction.None];
 
@@ -394,10 +394,10 @@ namespace ZenleNix.Client.SQL
                 string query = "SELECT rowid, response, request " +
                                 "FROM log " +
                                 "WHERE rowid = @rowid";
-                SQLiteCommand command = new SQLiteCommand(query, Connection);
+                using SQLiteCommand command = new SQLiteCommand(query, Connection);
                 command.Parameters.Add(new SQLiteParameter("@rowid", logEntry.RowID));
 
-                SQLiteDataReader reader = command.ExecuteReader();
+                using SQLiteDataReader reader = command.ExecuteReader();
                 while (reader.Read())
                 {
                     logEntry.HeaderSent = SafeGetString(reader, "request");
@@ -446,7 +446,7 @@ namespace ZenleNix.Client.SQL
                 // to the next update call.
                 query += " ORDER BY rowid ASC";
 
-                SQLiteCommand command = new SQLiteCommand(query, Connection);
+                using SQLiteCommand command = new SQLiteCommand(query, Connection);
                 if (RowID >= 0)
                 {
                     command.Parameters.Add(new SQLiteParameter("@rowid", RowID));
@@ -462,7 +462,7 @@ namespace ZenleNix.Client.SQL
                     command.Parameters.Add(new SQLiteParameter("@maxtimestamp", maxtimestamp.ToUniversalTime()));
                 }
 
-                SQLiteDataReader reader = command.ExecuteReader();
+                using SQLiteDataReader reader = command.ExecuteReader();
                 while (reader.Read())
                 {
                     var entry = new LogEntry_ViewModel();
@@ -575,7 +575,7 @@ namespace ZenleNix.Client.SQL
                     query += " ORDER BY DATETIME(date_created) DESC";
                 }
 
-                SQLiteCommand command = new SQLiteCommand(query, Connection);
+                using SQLiteCommand command = new SQLiteCommand(query, Connection);
 
                 if (timeSpanSelected.HasMinTimeSpan)
                 {
@@ -588,7 +588,7 @@ namespace ZenleNix.Client.SQL
                     command.Parameters.Add(new SQLiteParameter("@maxtimestamp", maxtimestamp.ToUniversalTime()));
                 }
 
-                SQLiteDataReader reader = command.ExecuteReader();
+                using SQLiteDataReader reader = command.ExecuteReader();
                 while (reader.Read())
                 {
                     var stats = new DomainStats(parentList);
@@ -655,8 +655,8 @@ namespace ZenleNix.Client.SQL
 
         /// <summary>
         /// Deletes the statistics database file once the service is stopped; its next start
-        /// creates a new one. Commands that readers left undisposed keep the file open until they
-        /// are finalized, hence the collection after this reader's own connection is closed.
+        /// creates a new one. After this reader's own connection is closed, a collection runs, so
+        /// nothing that awaits finalization still holds the file when it is deleted.
         /// </summary>
         public bool DeleteDB()
         {
