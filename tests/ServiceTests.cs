@@ -215,6 +215,41 @@ namespace ZenleNix.Tests
             Assert.Equal(Answer, Get("127.0.0.1", "/setup.txt"));
         }
 
+        /// <summary>
+        /// Two requests on one connection to a server that answers a page and then a program.
+        /// </summary>
+        [Fact]
+        public void ExecutableAnsweredLaterOnAKeptAliveConnectionIsBlocked()
+        {
+            var keptAlive = new TcpListener(IPAddress.Loopback, 0);
+            keptAlive.Start();
+            new Thread(() =>
+            {
+                using (Socket socket = keptAlive.AcceptSocket())
+                    foreach (string type in new[] { "text/html", "application/octet-stream" })
+                    {
+                        socket.Receive(new byte[4096]);
+                        socket.Send(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: " + type + "\r\nContent-Length: 5\r\n\r\nhello"));
+                    }
+            }) { IsBackground = true }.Start();
+            Config.Settings.BlockDownloadOfExecutableFiles = true;
+            Start();
+
+            using (var client = new TcpClient("127.0.0.1", ServiceConfig.HttpPort))
+            {
+                NetworkStream stream = client.GetStream();
+                stream.ReadTimeout = 10000;
+                var reader = new StreamReader(stream, Encoding.ASCII);
+                byte[] request = Encoding.ASCII.GetBytes(GetRequest("127.0.0.1:" + ((IPEndPoint)keptAlive.LocalEndpoint).Port, "/"));
+                stream.Write(request, 0, request.Length);
+                while (reader.ReadLine().Length > 0) { }
+                reader.Read(new char[5], 0, 5);
+                stream.Write(request, 0, request.Length);
+                Assert.Contains("Download blocked", reader.ReadToEnd());
+            }
+            keptAlive.Stop();
+        }
+
         [Fact]
         public void ProcessesDecideBeforeRules()
         {
@@ -272,6 +307,34 @@ namespace ZenleNix.Tests
 
             Assert.True(WaitFor(() => Globals.Rules.FindByPattern("127.0.0.1/@") != null));
             Assert.Contains("Page blocked", Get("127.0.0.1"));
+        }
+
+        static object ProxySetting(string name)
+        {
+            using (var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Internet Settings"))
+                return key.GetValue(name);
+        }
+
+        [Fact]
+        public void SystemProxyNamesThePortTakenInPlaceOfOneInUse()
+        {
+            var taken = new TcpListener(IPAddress.Loopback, Config.Settings.HttpPort);
+            taken.Start();
+            try { Start(); } finally { taken.Stop(); }
+
+            Assert.NotEqual(Config.Settings.HttpPort, ServiceConfig.HttpPort);
+            Assert.Equal("127.0.0.1:" + ServiceConfig.HttpPort, ProxySetting("ProxyServer"));
+            Assert.Equal(1, ProxySetting("ProxyEnable"));
+        }
+
+        [Fact]
+        public void SystemProxyIsOffWhenTheListenerCannotStart()
+        {
+            Config.Settings.UseCustomIPConfiguration = true;
+            Config.Settings.IP = new[] { 192, 0, 2, 1 };
+            Start();
+
+            Assert.Equal(0, ProxySetting("ProxyEnable"));
         }
 
         [Fact]

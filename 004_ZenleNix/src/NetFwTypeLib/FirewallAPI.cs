@@ -87,6 +87,8 @@ namespace NetFwTypeLib
   [ComImport(), System.Security.SuppressUnmanagedCodeSecurity]
   public interface INetFwOpenPorts : IEnumerable
   {
+    [DispId(1)]
+    int Count { [DispId(1)] get; }
     /// <summary>
     /// Allow traffic to flow to and from the computer through this port.
     /// </summary>
@@ -135,6 +137,8 @@ namespace NetFwTypeLib
   [System.Security.SuppressUnmanagedCodeSecurity, Guid("644efd52-ccf9-486c-97a2-39f352570b30"), ComVisible(false), ComImport, DefaultMember("Item")]
   public interface INetFwAuthorizedApplications : IEnumerable
   {
+    [DispId(1)]
+    int Count { [DispId(1)] get; }
     /// <summary>
     /// Authorize an Application.
     /// </summary>
@@ -181,6 +185,12 @@ namespace NetFwTypeLib
     NET_FW_SCOPE_ Scope { [DispId(4)] get; [DispId(4)] [param: In] set; }
 
     /// <summary>
+    /// The remote addresses the exception applies to; declared so that Enabled keeps its slot.
+    /// </summary>
+    [DispId(5)]
+    string RemoteAddresses { [return: MarshalAs(UnmanagedType.BStr)] [DispId(5)] get; [DispId(5)] [param: MarshalAs(UnmanagedType.BStr), In] set; }
+
+    /// <summary>
     /// Specifies whether the Internet Connection Firewall allows Internet users access to the specified application.
     /// </summary>
     [DispId(6)]
@@ -196,13 +206,18 @@ namespace NetFwTypeLib
   public interface INetFwRules : IEnumerable
   {
     /// <summary>
-    /// Only the members used here are declared; on these dispatch interfaces each call is bound by
-    /// its DispId.
+    /// Declared in the type library's order up to the enumerator: a dual interface is called
+    /// through its vtable, so each member must keep its slot.
     /// </summary>
     [DispId(1)]
     int Count { [DispId(1), TypeLibFunc(0x40)] get; }
     [DispId(2)]
     void Add([In, MarshalAs(UnmanagedType.Interface)] INetFwRule rule);
+    [DispId(3)]
+    void Remove([In, MarshalAs(UnmanagedType.BStr)] string Name);
+    [DispId(4)]
+    [return: MarshalAs(UnmanagedType.Interface)]
+    INetFwRule Item([In, MarshalAs(UnmanagedType.BStr)] string Name);
     /// <summary>
     /// This enumerator is what lets CreateFirewallRule run OfType and Where over the rules.
     /// </summary>
@@ -212,13 +227,18 @@ namespace NetFwTypeLib
   }
 
   /// <summary>
-  /// Only ApplicationName is declared, which is enough to match a rule against the executable path.
+  /// Only ApplicationName is used, to match a rule against the executable path; Name and
+  /// Description precede it so that it keeps its vtable slot.
   /// </summary>
   [TypeLibType(4160)]
   [ComImport()]
   [Guid("af230d27-baba-4e42-aced-f524f22cfce2")]
   public interface INetFwRule
   {
+    [DispId(1)]
+    string Name { [return: MarshalAs(UnmanagedType.BStr)] [DispId(1)] get; [DispId(1)] [param: MarshalAs(UnmanagedType.BStr), In] set; }
+    [DispId(2)]
+    string Description { [return: MarshalAs(UnmanagedType.BStr)] [DispId(2)] get; [DispId(2)] [param: MarshalAs(UnmanagedType.BStr), In] set; }
     /// <summary>
     /// DispId 3 must match the ApplicationName entry in the firewall type library.
     /// </summary>

@@ -88,9 +88,13 @@ namespace ZenleNix.Service
         protected virtual void Dispose(bool disposing)
         {
             // The flag is set before shutdown so that callbacks which complete afterwards, and
-            // repeated Dispose calls from several error paths, return early.
-            if (disposed) { return; }
-            disposed = true;
+            // repeated Dispose calls from several error paths, return early. The lock makes the
+            // check and the set one step when both directions fail at once.
+            lock (disposeLock)
+            {
+                if (disposed) { return; }
+                disposed = true;
+            }
             if (disposing)
             {
                 try
@@ -143,6 +147,7 @@ namespace ZenleNix.Service
         private byte[] m_RemoteBuffer;
         protected static ResponsePages pages = new ResponsePages();
         protected bool disposed;
+        private readonly object disposeLock = new object();
 
         public Guid RequestingProcessGuid = Guid.Empty;
         public int RequestingProcessPID;
@@ -277,7 +282,7 @@ namespace ZenleNix.Service
                 }
 
                 // ParseResponseHeader keeps appending chunks until the status line and blank line
-                // have both arrived. After that, every later chunk parses and matches again.
+                // have both arrived. After that it starts again at the next response's first chunk.
                 if (Config.Settings.BlockDownloadOfExecutableFiles && ParseResponseHeader(RemoteBuffer, bytes))
                 { // Try to intersect file downloads as soon as we got the header fields
                     if (ResponseHeaderFields.ContainsKey("content-type"))
@@ -295,8 +300,8 @@ namespace ZenleNix.Service
                             var ruleGuid = Guid.Empty;
                             if (Globals.Rules.IsHostAllowed(RequestingProcessGuid, Host, RequestedPath, out ruleGuid))
                             {
-                                // Because later chunks keep matching, this flag limits the allowed
-                                // entry to one per connection.
+                                // A later response on a keep-alive connection matches again, so
+                                // this flag limits the allowed entry to one per connection.
                                 if (bFirstLog)
                                 {
                                     bFirstLog = false;
@@ -487,8 +492,8 @@ namespace ZenleNix.Service
 
         private bool ParseResponseHeader(byte[] Buffer, int Length)
         {
-            // Accumulation starts only if the very first chunk begins with "HTTP/1.". Otherwise
-            // each chunk is rejected and nothing is stored.
+            // Accumulation starts only at a chunk that begins with "HTTP/1.", the first of a
+            // response. Otherwise each chunk is rejected and nothing is stored.
             if (ResponseHeader.Length == 0)
             {
                 // Der erste Block der Response muss damit beginnen
@@ -501,15 +506,17 @@ namespace ZenleNix.Service
 
             ResponseHeader += Encoding.Default.GetString(Buffer, 0, Length);
 
-            // Captures the status line, then the header block up to a blank line, then everything
-            // after it as post.
+            // Captures the status line, then the header block up to the first blank line, then
+            // everything after it as post.
             const string pattern =
-            "^(?<httpversion>HTTP/1.[0|1]){1,1}\\s(?<httpresponsecode>[0-9]{1,3})\\s(?<httpresponsestatus>[^\\r\\n]*)\\r\\n(?<content>.+)\\r\\n\\r\\n(?<post>.*)$";
+            "^(?<httpversion>HTTP/1.[0|1]){1,1}\\s(?<httpresponsecode>[0-9]{1,3})\\s(?<httpresponsestatus>[^\\r\\n]*)\\r\\n(?<content>.+?)\\r\\n\\r\\n(?<post>.*)$";
             Regex re = new Regex(pattern, RegexOptions.Compiled | RegexOptions.Singleline);
             Match m = re.Match(ResponseHeader);
 
             if (m.Success)
             {
+                // The next response on a keep-alive connection brings its own header.
+                ResponseHeader = "";
                 // Header Felder separieren
                 ResponseHeaderFields = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
                 string HeaderString = "";

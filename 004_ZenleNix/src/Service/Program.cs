@@ -132,14 +132,14 @@ namespace ZenleNix.Service
       catch (Exception exc)
       {
         // A Win32Exception inside the install error is reported as "already installed", and its
-        // ErrorCode becomes the exit code.
+        // NativeErrorCode becomes the exit code.
         if (exc.InnerException != null)
           if (exc.InnerException.GetType() == typeof(System.ComponentModel.Win32Exception))
           {
             var win32Exc = exc.InnerException as System.ComponentModel.Win32Exception;
-            Console.WriteLine("Error(0x{0:X}): Service already installed!", win32Exc.ErrorCode);
+            Console.WriteLine("Error(0x{0:X}): Service already installed!", win32Exc.NativeErrorCode);
 
-            return win32Exc.ErrorCode;
+            return win32Exc.NativeErrorCode;
           }
 
         Console.WriteLine(exc.ToString());
@@ -162,13 +162,13 @@ namespace ZenleNix.Service
       catch (Exception exc)
       {
         // A Win32Exception inside the uninstall error is reported as "not installed", and its
-        // ErrorCode becomes the exit code.
+        // NativeErrorCode becomes the exit code.
         if (exc.InnerException != null && exc.InnerException.GetType() == typeof(System.ComponentModel.Win32Exception))
         {
           var win32Exc = exc.InnerException as System.ComponentModel.Win32Exception;
-          Console.WriteLine("Error(0x{0:X}): Service not installed!", win32Exc.ErrorCode);
+          Console.WriteLine("Error(0x{0:X}): Service not installed!", win32Exc.NativeErrorCode);
 
-          return win32Exc.ErrorCode;
+          return win32Exc.NativeErrorCode;
         }
 
         Console.WriteLine(exc.ToString());

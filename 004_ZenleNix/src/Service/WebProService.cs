@@ -235,7 +235,7 @@ namespace ZenleNix.Service
 
     /// <summary>
     /// Retries at most maxRetryCount times, 10 by default, so 11 bind attempts in all; any other
-    /// socket error, or the last AddressAlreadyInUse, is rethrown.
+    /// socket error, or the last AddressAlreadyInUse, switches the system proxy off and is rethrown.
     /// </summary>
     void _StartProxy(int maxRetryCount = 10)
     {
@@ -250,14 +250,16 @@ namespace ZenleNix.Service
       {
         if (axc.SocketErrorCode == System.Net.Sockets.SocketError.AddressAlreadyInUse && maxRetryCount > 0)
         {
-          // Moves ServiceConfig to another port before the retry; the system proxy settings built
-          // in StartProxy are not rebuilt here.
+          // Moves ServiceConfig to another port before the retry and points the system proxy at it.
           ServiceConfig.FindNextFreeTcpPort();
+          windowsProxySettings = new WindowsProxySettings(ServiceConfig.Host, ServiceConfig.HttpPort, 0);
+          windowsProxySettings.EnableProxy();
 
           Log.Debug("Address already in use - looking for next free tcp port...");
           _StartProxy(--maxRetryCount);
           return;
         }
+        windowsProxySettings.DisableProxy();
         throw;
       }
     }
