@@ -33,6 +33,9 @@ namespace ZenleNix.Tests
             var diagnostics = new AppStartDiagnostics();
             Assert.True(diagnostics.ParseParameters(new[] { AppStartDiagnostics.PARAMETER_AUTOSTART }));
             Assert.True(diagnostics.Param.AutoStart);
+            diagnostics = new AppStartDiagnostics();
+            Assert.True(diagnostics.ParseParameters(Split(AppStartDiagnostics.CreateStartArgument())));
+            Assert.True(diagnostics.Param.AutoStart);
             Assert.False(new AppStartDiagnostics().ParseParameters(new[] { "/hidden" }));
         }
 

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Threading;
 using Xunit;
 using ZenleNix.Client;
 
@@ -36,6 +37,29 @@ namespace ZenleNix.Tests
             Assert.False(Config.IsHttpPortSet());
             Assert.True(Config.Settings.EnableRules);
             Assert.Equal("<Settings><HttpPort>80", File.ReadAllText(folder + "raldevex.cfg"));
+        }
+
+        [Fact]
+        public void UnlockWatcherWaitsUntilTheWriterClosesTheFile()
+        {
+            string folder = TestFolder.Use();
+            var called = new ManualResetEventSlim();
+            var watcher = new FileWatcher();
+            watcher.Init(folder, "raldevex.cfg", called.Set, FileWatcher.FileWatcherType.WaitForFileToBecomeUnlocked);
+            try
+            {
+                using (var writer = new FileStream(folder + "raldevex.cfg", FileMode.Create, FileAccess.Write, FileShare.Read))
+                {
+                    writer.WriteByte(1);
+                    writer.Flush();
+                    Assert.False(called.Wait(1500));
+                }
+                Assert.True(called.Wait(5000));
+            }
+            finally
+            {
+                watcher.Stop();
+            }
         }
     }
 }

@@ -207,12 +207,18 @@ namespace ZenleNix
           var procExt = new ProcessExtended("", "", "");
           if (procExt.Impersonate())
           {
-            fileVersionInfo = FileVersionInfo.GetVersionInfo(Path);
-            productName = fileVersionInfo.ProductName;
-            description = fileVersionInfo.FileDescription;
-            version = new Version(fileVersionInfo.ProductVersion);
-            // Revert is skipped if GetVersionInfo throws after Impersonate.
-            procExt.Revert();
+            try
+            {
+              fileVersionInfo = FileVersionInfo.GetVersionInfo(Path);
+              productName = fileVersionInfo.ProductName;
+              description = fileVersionInfo.FileDescription;
+              version = new Version(fileVersionInfo.ProductVersion);
+            }
+            finally
+            {
+              // Reverted also when reading the version throws.
+              procExt.Revert();
+            }
           }
         }
         catch

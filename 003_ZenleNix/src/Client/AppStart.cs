@@ -38,7 +38,8 @@ namespace ZenleNix.Client
 
 		protected static string AddParameter(string args, string key)
 		{
-			return AddParameter(args, key, "");
+			// The key goes in as the value, since an empty value writes nothing.
+			return AddParameter(args, "", key);
 		}//end method
 
 		protected static string AddParameter(string args, string key, bool value)
@@ -49,7 +50,7 @@ namespace ZenleNix.Client
 
 		protected static string AddParameter(string args, string key, string value)
 		{
-			// An empty value writes nothing, so the key-only overload never adds any argument.
+			// An empty value writes nothing, so the key-only overload passes its key as the value.
 			if (value.Length > 0)
 			{
 				if (args.Length > 0 && value.Length > 0)
@@ -211,7 +212,7 @@ namespace ZenleNix.Client
 
 
 		/// <summary>
-		/// Produces "" because AddParameter skips empty values, so no /autostart is ever written.
+		/// Produces "\"/autostart\"".
 		/// </summary>
 		public static string CreateStartArgument()
 		{

@@ -289,13 +289,12 @@ namespace ZenleNix.Client
 			{
 
 				Log.Info("Saving settings to {0}", FullPathFilename);
-				// The stream is closed only on success; if Serialize throws, the stream stays open
-				// and the dirty flag stays set.
-				FileStream objFileStream = FileEx.CreateTextWithUserAccess(FullPathFilename);
-
-				XmlSerializer objXmlSerializer = new XmlSerializer(typeof (Settings));
-				objXmlSerializer.Serialize(objFileStream, Settings);
-				objFileStream.Close();
+				// If Serialize throws, the stream is closed and the dirty flag stays set.
+				using (FileStream objFileStream = FileEx.CreateTextWithUserAccess(FullPathFilename))
+				{
+					XmlSerializer objXmlSerializer = new XmlSerializer(typeof (Settings));
+					objXmlSerializer.Serialize(objFileStream, Settings);
+				}
 				Log.Debug("Settings saved:\n{0}", Log.DumpObject(Settings));
 				// Cleared only after a complete write, so a failed save is retried on the next
 				// call.
@@ -320,12 +319,13 @@ namespace ZenleNix.Client
 				// debug log below shows those.
 				if (FileEx.WaitForFileToRead(FullPathFilename))
 				{
-					FileStream objFileStream = new FileStream(FullPathFilename, FileMode.Open);
-					XmlSerializer objXmlSerializer = new XmlSerializer(typeof (Settings));
-					// The whole Settings object is replaced, so code holding a reference to the
-					// previous instance keeps seeing the old values.
-					Settings = (Settings) objXmlSerializer.Deserialize(objFileStream);
-					objFileStream.Close();
+					using (FileStream objFileStream = new FileStream(FullPathFilename, FileMode.Open))
+					{
+						XmlSerializer objXmlSerializer = new XmlSerializer(typeof (Settings));
+						// The whole Settings object is replaced, so code holding a reference to the
+						// previous instance keeps seeing the old values.
+						Settings = (Settings) objXmlSerializer.Deserialize(objFileStream);
+					}
 				}
 				Log.Debug("Settings loaded:\n{0}", Log.DumpObject(Settings));
 			}

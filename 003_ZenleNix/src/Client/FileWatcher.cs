@@ -149,25 +149,37 @@ namespace ZenleNix.Client
         /// </summary>
         private void WaitForNoChanges_Callback(string fullPath)
         {
-            if (stopwatch.IsRunning)
-                stopwatch.Restart();
-            else
+            // Events arrive on several worker threads; the lock lets only one of them start a wait
+            // thread.
+            lock (stopwatch)
             {
-                stopwatch.Start();
-                (new Thread(() =>
+                if (stopwatch.IsRunning)
+                    stopwatch.Restart();
+                else
                 {
-                    Thread.CurrentThread.IsBackground = true;
-                    while (stopwatch.ElapsedMilliseconds < TimeInMilliseconds) {
-                        Log.Debug("WaitForNoChanges_Callback: {0} ms", stopwatch.ElapsedMilliseconds);
-                        Thread.Sleep(100);
-                    } 
-                    // Reset before the callback so an event raised during it starts a new wait
-                    // thread.
-                    stopwatch.Reset();
+                    stopwatch.Start();
+                    (new Thread(() =>
+                    {
+                        Thread.CurrentThread.IsBackground = true;
+                        while (true) {
+                            lock (stopwatch)
+                            {
+                                // Reset before the callback so an event raised during it starts a
+                                // new wait thread.
+                                if (stopwatch.ElapsedMilliseconds >= TimeInMilliseconds)
+                                {
+                                    stopwatch.Reset();
+                                    break;
+                                }
+                                Log.Debug("WaitForNoChanges_Callback: {0} ms", stopwatch.ElapsedMilliseconds);
+                            }
+                            Thread.Sleep(100);
+                        } 
 
-                    Log.Debug("WaitForNoChanges_Callback: DoCallback()");
-                    DoCallback(fullPath);
-                })).Start();
+                        Log.Debug("WaitForNoChanges_Callback: DoCallback()");
+                        DoCallback(fullPath);
+                    })).Start();
+                }
             }
         }
         /// <summary>
@@ -197,6 +209,9 @@ namespace ZenleNix.Client
         }
         private void DoCallback(string fullPath)
         {
+            // In the unlock mode a file still locked after the retries gives no callback.
+            if (FWType == FileWatcherType.WaitForFileToBecomeUnlocked && !_WaitForFileToBecomeUnlocked(fullPath))
+                return;
             if (FileHasChanged_Callback != null)
             {
                 FileHasChanged_Callback();

@@ -104,8 +104,14 @@ namespace ZenleNix.Client
             {
                 int dwStartTickCount = Environment.TickCount;
 
-                sc.Stop();
-                sc.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
+                // A stopped service is only started; Stop would throw on it.
+                sc.Refresh();
+                if (sc.Status != ServiceControllerStatus.Stopped)
+                {
+                    sc.Stop();
+                    sc.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
+                    SystemStats.RefreshServiceStopTime();
+                }
                 int dwStopTickCount = Environment.TickCount;
 
                 // Whatever the stop used is taken from the same 2000 ms budget, so a stop taking
@@ -113,6 +119,7 @@ namespace ZenleNix.Client
                 TimeSpan TimeOut = TimeSpan.FromMilliseconds(timeoutMilliseconds - (dwStopTickCount - dwStartTickCount));
                 sc.Start();
                 sc.WaitForStatus(ServiceControllerStatus.Running, TimeOut);
+                SystemStats.RefreshServiceStartTime();
             }
             catch { }
         }

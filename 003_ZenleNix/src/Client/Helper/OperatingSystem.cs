@@ -23,9 +23,9 @@ namespace ZenleNix.Client.Helper
       osInfo.dwOSVersionInfoSize = System.Runtime.InteropServices.Marshal.SizeOf(typeof(NativeMethods.OSVERSIONINFOEX));
       try
       {
-        ManagementObjectSearcher win32OSInfo;
-        win32OSInfo = new ManagementObjectSearcher(string.Format("Select * from Win32_OperatingSystem"));
-        foreach (ManagementObject os in win32OSInfo.Get())
+        using (ManagementObjectSearcher win32OSInfo = new ManagementObjectSearcher(string.Format("Select * from Win32_OperatingSystem")))
+        using (ManagementObjectCollection osCollection = win32OSInfo.Get())
+        foreach (ManagementObject os in osCollection)
         {
           // Version needs at least major.minor; a malformed string throws and falls through to
           // GetVersionEx.
@@ -97,9 +97,10 @@ namespace ZenleNix.Client.Helper
 
     public static bool IsPortable()
     {
-      RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control");
-      // OpenSubKey returns null when the key is absent, and this line would then throw.
-      object value = key.GetValue(@"portableOperatingSystem");
+      object value;
+      // OpenSubKey returns null when the key is absent, and GetValue would then throw.
+      using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control"))
+        value = key.GetValue(@"portableOperatingSystem");
 
       // The cast assumes a DWORD value; any other registry type throws InvalidCastException.
       return value != null && (int)value == 1;
@@ -110,9 +111,9 @@ namespace ZenleNix.Client.Helper
       try
       {
 
-        ManagementObjectSearcher win32OperatingSystem;
-        win32OperatingSystem = new ManagementObjectSearcher(string.Format("Select * from Win32_OperatingSystem"));
-        foreach (ManagementObject os in win32OperatingSystem.Get())
+        using (ManagementObjectSearcher win32OperatingSystem = new ManagementObjectSearcher(string.Format("Select * from Win32_OperatingSystem")))
+        using (ManagementObjectCollection osCollection = win32OperatingSystem.Get())
+        foreach (ManagementObject os in osCollection)
         {
           return ManagementDateTimeConverter.ToDateTime(os["LastBootUpTime"].ToString());
         }
