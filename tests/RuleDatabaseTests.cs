@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
@@ -89,6 +90,44 @@ namespace ZenleNix.Tests
             Assert.Single(Globals.Categories);
             Assert.Equal(3, Globals.Sources.Count);
             Assert.Empty(Globals.Rules);
+        }
+
+        [Fact]
+        public void CategoryChangesByGuidTouchOnlyThatCategory()
+        {
+            InitDatabase();
+            Globals.Rules.InsertUserRule(new Rule("ads.example.com/@", Globals.DefaultCategory, Globals.DefaultSource, RuleAction.BlockedHost));
+
+            // An unknown GUID names no category: nothing is renamed or removed, a new one is listed.
+            Guid unknown = Guid.NewGuid();
+            Assert.False(Globals.Categories.EditCategory(unknown, "Renamed", ""));
+            Assert.False(Globals.Categories.RemoveCategory(unknown));
+            Assert.Equal(unknown, Globals.Categories.AddCategory(unknown, "Imported", "").Guid);
+            Globals.Categories.RemoveCategories(new List<Category> { Globals.Categories.AddUserCategory("Ads", "") });
+            Assert.Equal(new[] { Category.DefaultCategoryGUID, unknown }, Globals.Categories.Select(p => p.Guid));
+
+            Globals.Init();
+            Assert.Equal("", Globals.Categories.Single().Name);
+            Assert.Single(Globals.Rules);
+        }
+
+        [Fact]
+        public void SourceOwnerScheduleAndRefreshReachListAndDatabase()
+        {
+            InitDatabase();
+            var source = new Source(Guid.NewGuid(), true, "List", "", "", Source.CreatorType.Manual, Source.Owner.INACTIVE);
+            Assert.True(Globals.Sources.TryAddSource(source, false, false));
+            using (var reader = new RuleDB_Reader())
+                Assert.Equal(Source.Owner.INACTIVE, reader.GetSourcesFromDB().Single(p => p.Guid == source.Guid).SourceOwner);
+            var refreshed = new Source(source.Guid, true, "Refreshed", "", "", Source.CreatorType.Manual, Source.Owner.INACTIVE);
+            refreshed.SourceSchedule.ScheduleOccurence = Source.Schedule.Occurence.Daily;
+            Assert.True(Globals.Sources.TryAddSource(refreshed, false, true));
+            Assert.Equal("Refreshed", Globals.Sources.Single(p => p.Guid == source.Guid).Name);
+            Guid unknown = Guid.NewGuid();
+            Assert.Equal(unknown, Globals.Sources.AddSource(unknown, "New", "", "", Source.CreatorType.Manual).Guid);
+
+            Globals.Init();
+            Assert.Equal(Source.Schedule.Occurence.Daily, Globals.Sources.Single(p => p.Guid == source.Guid).SourceSchedule.ScheduleOccurence);
         }
 
         [Fact]

@@ -141,7 +141,7 @@ namespace ZenleNix
     public bool EditCategory(Guid GUID, string Name, string Comment)
     {
       //Category exists, edit Name and Comment and update in DB
-      Category category = GetByGUID(GUID);
+      Category category = this.Find(p => p.Guid == GUID);
       if (category != null)
       {
         category.Name = Name;
@@ -161,8 +161,8 @@ namespace ZenleNix
      */
     public bool RemoveCategory(Guid GUID)
     {
-      // Through GetByGUID, an unknown GUID removes the default category and its rules.
-      Category cateogory = GetByGUID(GUID);
+      // Looked up by its own GUID, not through GetByGUID, so an unknown GUID removes nothing.
+      Category cateogory = this.Find(p => p.Guid == GUID);
       if (cateogory != null)
       {
         // Rules go first so that none are left pointing at the deleted category.
@@ -203,6 +203,8 @@ namespace ZenleNix
       {
         wr.DeleteCategories(readonlyCategoryList);
       }        
+      foreach (Category category in readonlyCategoryList)
+        Remove(category);
 
     }
 
@@ -213,7 +215,7 @@ namespace ZenleNix
     public Category AddCategory(Guid GUID, string Name, string Comment)
     {
       /*Check if GUID already exists*/
-      Category category = GetByGUID(GUID);
+      Category category = this.Find(p => p.Guid == GUID);
       if (category == null)
       {
         category = new Category(GUID, Name, Comment);

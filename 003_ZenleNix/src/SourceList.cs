@@ -24,13 +24,12 @@ namespace ZenleNix
 
 				if (!checkValidityOnly)
 				{
-					// This clone only replaces the local variable, so the list entry keeps the old
-					// object while the database gets the new values.
-					found = (Source)newSource.Clone();
 					using (RuleDB_Writer rw = new RuleDB_Writer())
 					{
 						rw.UpdateSource(newSource);
 					}
+					// A clone of the new source takes the list entry's place after the update.
+					this[IndexOf(found)] = (Source)newSource.Clone();
 				}
 			}
 			else
@@ -116,13 +115,12 @@ namespace ZenleNix
 		}
 
 		/// <summary>
-		/// Returns the existing source for the GUID if there is one; because GetByGUID falls back
-		/// to the default source, an unknown GUID also returns the default when one exists and
-		/// nothing new is created.
+		/// Returns the existing source for the GUID if there is one; an unknown GUID adds a new
+		/// source to the list.
 		/// </summary>
 		public Source AddSource(Guid GUID, string Name, string SourcePath, string Comment, Source.CreatorType Type)
 		{
-			Source source = GetByGUID(GUID);
+			Source source = this.Find(p => p.Guid == GUID);
 
 			if (source == null)
 			{

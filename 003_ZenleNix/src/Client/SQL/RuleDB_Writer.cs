@@ -214,14 +214,14 @@ namespace ZenleNix.Client.SQL
             {
             if (!TableExists(TABLE_RULE))
             {
-                SQLiteCommand command = new SQLiteCommand("CREATE TABLE rule (guid TEXT COLLATE NOCASE, pattern TEXT COLLATE NOCASE, isregex INT, action INT, comment TEXT, enabled INT, category_guid TEXT COLLATE NOCASE, source_guid TEXT COLLATE NOCASE, date_created DATETIME, date_lastmodified DATETIME)", Connection);
-                command.ExecuteNonQuery();
+                using (SQLiteCommand command = new SQLiteCommand("CREATE TABLE rule (guid TEXT COLLATE NOCASE, pattern TEXT COLLATE NOCASE, isregex INT, action INT, comment TEXT, enabled INT, category_guid TEXT COLLATE NOCASE, source_guid TEXT COLLATE NOCASE, date_created DATETIME, date_lastmodified DATETIME)", Connection))
+                    command.ExecuteNonQuery();
             }
 
             if (!TableExists(TABLE_CATEGORY))
             {
-                SQLiteCommand command = new SQLiteCommand("CREATE TABLE category (guid TEXT COLLATE NOCASE, name TEXT COLLATE NOCASE, type INT, comment TEXT, enabled INT, date_created DATETIME, date_lastmodified DATETIME)", Connection);
-                command.ExecuteNonQuery();
+                using (SQLiteCommand command = new SQLiteCommand("CREATE TABLE category (guid TEXT COLLATE NOCASE, name TEXT COLLATE NOCASE, type INT, comment TEXT, enabled INT, date_created DATETIME, date_lastmodified DATETIME)", Connection))
+                    command.ExecuteNonQuery();
 
                 // The default category is inserted right after its table is created, so it exists
                 // exactly once, on first creation of the table.
@@ -230,8 +230,8 @@ namespace ZenleNix.Client.SQL
 
             if (!TableExists(TABLE_SOURCE))
             {
-                SQLiteCommand command = new SQLiteCommand("CREATE TABLE source (guid TEXT COLLATE NOCASE, name TEXT COLLATE NOCASE, format INT, storagelocation INT, sourcepath TEXT COLLATE NOCASE, type INT, owner INT, comment TEXT, enabled INT, public INT, schedule TEXT, date_created DATETIME, date_lastmodified DATETIME)", Connection);
-                command.ExecuteNonQuery();
+                using (SQLiteCommand command = new SQLiteCommand("CREATE TABLE source (guid TEXT COLLATE NOCASE, name TEXT COLLATE NOCASE, format INT, storagelocation INT, sourcepath TEXT COLLATE NOCASE, type INT, owner INT, comment TEXT, enabled INT, public INT, schedule TEXT, date_created DATETIME, date_lastmodified DATETIME)", Connection))
+                    command.ExecuteNonQuery();
 
                 // The three built-in sources are seeded only when the source table is first
                 // created; deleting one later does not bring it back on restart.
@@ -244,14 +244,14 @@ namespace ZenleNix.Client.SQL
             // including none.
             if (!TableExists(TABLE_RULE2PROCESS))
             {
-                SQLiteCommand command = new SQLiteCommand("CREATE TABLE rule2process (rule_guid TEXT COLLATE NOCASE, process_guid TEXT COLLATE NOCASE)", Connection);
-                command.ExecuteNonQuery();
+                using (SQLiteCommand command = new SQLiteCommand("CREATE TABLE rule2process (rule_guid TEXT COLLATE NOCASE, process_guid TEXT COLLATE NOCASE)", Connection))
+                    command.ExecuteNonQuery();
             }
 
             if (!TableExists(TABLE_PROCESS))
             {
-                SQLiteCommand command = new SQLiteCommand("CREATE TABLE process (guid TEXT COLLATE NOCASE, image TEXT COLLATE NOCASE, path TEXT COLLATE NOCASE, productname TEXT COLLATE NOCASE, description TEXT COLLATE NOCASE, version TEXT COLLATE NOCASE, enabled INT, date_created DATETIME, date_lastmodified DATETIME)", Connection);
-                command.ExecuteNonQuery();
+                using (SQLiteCommand command = new SQLiteCommand("CREATE TABLE process (guid TEXT COLLATE NOCASE, image TEXT COLLATE NOCASE, path TEXT COLLATE NOCASE, productname TEXT COLLATE NOCASE, description TEXT COLLATE NOCASE, version TEXT COLLATE NOCASE, enabled INT, date_created DATETIME, date_lastmodified DATETIME)", Connection))
+                    command.ExecuteNonQuery();
             }
             }
         }
@@ -639,7 +639,7 @@ namespace ZenleNix.Client.SQL
                         {
                             if (oldSource.Date_LastModified < source.Date_LastModified || forceUpdate)
                             {
-                                command.CommandText = "UPDATE source SET name = @name, format = @format, storagelocation = @storagelocation, sourcepath = @sourcepath, comment = @comment, type = @type, owner = @owner, public = @public, date_lastmodified = @date_lastmodified WHERE guid = @guid COLLATE NOCASE";
+                                command.CommandText = "UPDATE source SET name = @name, format = @format, storagelocation = @storagelocation, sourcepath = @sourcepath, comment = @comment, type = @type, owner = @owner, public = @public, schedule = @schedule, date_lastmodified = @date_lastmodified WHERE guid = @guid COLLATE NOCASE";
 
                                 // An updated source is queued for reload only if the cache reports
                                 // it enabled, so a disabled source stays unloaded after its
@@ -659,7 +659,7 @@ namespace ZenleNix.Client.SQL
                         }
                         else
                         {
-                            command.CommandText = "INSERT INTO source (guid, name, format, storagelocation, sourcepath, comment, enabled, public, type, schedule, date_created, date_lastmodified) VALUES (@guid, @name, @format, @storagelocation, @sourcepath, @comment, @enabled, @public, @type, @schedule, @date_created, @date_lastmodified)";
+                            command.CommandText = "INSERT INTO source (guid, name, format, storagelocation, sourcepath, comment, enabled, public, type, owner, schedule, date_created, date_lastmodified) VALUES (@guid, @name, @format, @storagelocation, @sourcepath, @comment, @enabled, @public, @type, @owner, @schedule, @date_created, @date_lastmodified)";
                             command.Parameters.Add(new SQLiteParameter("@date_created", source.Date_LastModified.ToUniversalTime()));
                             command.Parameters.Add(new SQLiteParameter("@enabled", source.Enabled));
 
