@@ -84,10 +84,10 @@ namespace ZenleNix.Core.Helper
 		{
 			// One slot per (input index, pattern index) pair, so the stack can never hold more
 			// entries than there are states.
-			int[] flt = new int[(input.Length + 1) * (pattern.Length + 1)];
-			int[] pflt = new int[flt.Length];
+			int[] inputStack = new int[(input.Length + 1) * (pattern.Length + 1)];
+			int[] patternStack = new int[inputStack.Length];
 
-			int flti = -1;
+			int stackTop = -1;
 			// Marks states already pushed so each pair is explored at most once, keeping the
 			// search polynomial.
 			bool[,] done = new bool[input.Length + 1, pattern.Length + 1];
@@ -107,15 +107,15 @@ namespace ZenleNix.Core.Helper
 			if ( jj == pattern.Length || pattern[jj] == multipleWildcard )
 			{
 				done[ii, jj] = true;
-				flt[++flti] = ii;
-				pflt[flti] = jj;
+				inputStack[++stackTop] = ii;
+				patternStack[stackTop] = jj;
 			}
 
 			bool match = false;
-			while ( flti >= 0 && !match )
+			while ( stackTop >= 0 && !match )
 			{
-				ii = flt[flti];
-				jj = pflt[flti--];
+				ii = inputStack[stackTop];
+				jj = patternStack[stackTop--];
 
 				if ( ii == input.Length && jj == pattern.Length )
 					match = true;
@@ -148,8 +148,8 @@ namespace ZenleNix.Core.Helper
 							!done[ti, pi] )
 						{
 							done[ti, pi] = true;
-							flt[++flti] = ti;
-							pflt[flti] = pi;
+							inputStack[++stackTop] = ti;
+							patternStack[stackTop] = pi;
 						}
 					}
 				}
