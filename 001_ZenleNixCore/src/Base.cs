@@ -53,8 +53,7 @@ namespace ZenleNix.Core
 		{
 			// Shallow copy keeps the same Guid and dates, and shares referenced objects; throws if
 			// T is not this object's type.
-			T clone = (T)this.MemberwiseClone();
-			return clone;
+			return (T)this.MemberwiseClone();
 		}
 
 		/// <summary>
