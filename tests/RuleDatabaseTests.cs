@@ -64,11 +64,11 @@ namespace ZenleNix.Tests
             Globals.Init();
 
             Rule read = Globals.Rules.FindByGuid(rule.Guid);
-            Assert.True(read.Equals2(rule));
+            Assert.True(read.EqualAllValues(rule));
             Assert.Equal(rule.Date_LastModified, read.Date_LastModified);
             Assert.Equal(new[] { process.Guid }, read.Process_Guid_List);
             Assert.Equal("Adverts", read.Category.Name);
-            Assert.True(Globals.Rules.FindByGuid(sourceRule.Guid).Equals2(sourceRule));
+            Assert.True(Globals.Rules.FindByGuid(sourceRule.Guid).EqualAllValues(sourceRule));
             Source readSource = Globals.Sources.GetByGUID(source.Guid);
             Assert.Equal(@"C:\lists\ads.txt", readSource.Path);
             Assert.Equal(Source.StorageLocation.Imported, readSource.SourceStorageLocation);

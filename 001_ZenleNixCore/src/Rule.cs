@@ -159,7 +159,7 @@ namespace ZenleNix.Core
 
         public Rule(string pattern, Category category, Source source, RuleAction action, string comment = "")
         {
-            // Category and Source are set after Init. Export_ConvertToLine and Equals2 need both
+            // Category and Source are set after Init. Export_ConvertToLine and EqualAllValues need both
             // to be non-null.
             Init(true, Guid.NewGuid(), pattern, action, comment);
             Category = category;
@@ -269,7 +269,7 @@ namespace ZenleNix.Core
             // Enabled are ignored.
             return a.Pattern == b.Pattern && a.Action == b.Action && a.IsRegEx == b.IsRegEx;
         }
-        public bool Equals2(Rule b)
+        public bool EqualAllValues(Rule b)
         {
             // If both are null, or both are same instance, return true.
             if (ReferenceEquals(this, b))

@@ -61,14 +61,14 @@ namespace ZenleNix
 
     public new bool Contains(Rule rule)
     {
-      // Hides List.Contains so membership uses Equals2 rather than reference or Equals; calls
+      // Hides List.Contains so membership uses EqualAllValues rather than reference or Equals; calls
       // through a List<Rule> reference bypass this.
-      return Find(p => p.Equals2(rule)) != null;
+      return Find(p => p.EqualAllValues(rule)) != null;
     }
 
     public new void Add(Rule rule)
     {
-      // Silently skips duplicates by Equals2; calls through a List<Rule> reference reach base.Add
+      // Silently skips duplicates by EqualAllValues; calls through a List<Rule> reference reach base.Add
       // and skip this check.
       if (!Contains(rule))
       {
@@ -336,7 +336,7 @@ namespace ZenleNix
     {
       if (newRule == null) throw new Exception("Rule must not be null");
 
-      // Duplicates are judged by EqualCoreValues, which may differ from the Equals2 used by Add.
+      // Duplicates are judged by EqualCoreValues, which may differ from the EqualAllValues used by Add.
       Rule r = Find(p => p.EqualCoreValues(newRule));
       if (r != null)
       {
@@ -351,7 +351,7 @@ namespace ZenleNix
           writer.InsertRule(newRule);
         }
 
-        // Goes through the hiding Add, so an Equals2 duplicate is written to the database but not
+        // Goes through the hiding Add, so an EqualAllValues duplicate is written to the database but not
         // added to the list.
         this.Add(newRule);
       }
@@ -414,7 +414,7 @@ namespace ZenleNix
 
         foreach (Rule rule in rules)
         {
-          // Remove uses List equality, not Equals2, and an exception here leaves earlier rules
+          // Remove uses List equality, not EqualAllValues, and an exception here leaves earlier rules
           // already removed.
           if (!this.Remove(rule))
           {
