@@ -133,7 +133,6 @@ namespace ZenleNix.Client
 				foreach (string arg in args)
 				{
 					string value = "";
-					string s = arg.ToLower();
 					if (GetArgument(arg, PARAMETER_SERVICE, ref value))
 					{
 						// The value is compared case-sensitively, although the key match ignores
@@ -198,8 +197,6 @@ namespace ZenleNix.Client
 			{
 				foreach (string arg in args)
 				{
-					string value = "";
-					string s = arg.ToLower();
 					if (GetArgument(arg, PARAMETER_AUTOSTART))
 						Param.AutoStart = true;
 					else
@@ -331,7 +328,6 @@ namespace ZenleNix.Client
 				foreach (string arg in args)
 				{
 					string value = "";
-					string s = arg.ToLower();
 					if (GetArgument(arg, PARAMETER_DIALOG_TYPE, ref value))
 					{
 						// An unknown dialog type resets Type to Undefined, which makes the whole
