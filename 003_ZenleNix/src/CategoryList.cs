@@ -162,18 +162,18 @@ namespace ZenleNix
     public bool RemoveCategory(Guid GUID)
     {
       // Looked up by its own GUID, not through GetByGUID, so an unknown GUID removes nothing.
-      Category cateogory = this.Find(p => p.Guid == GUID);
-      if (cateogory != null)
+      Category category = this.Find(p => p.Guid == GUID);
+      if (category != null)
       {
         // Rules go first so that none are left pointing at the deleted category.
-        List<Rule> removeRules = AssociatedRules(cateogory.Guid);
+        List<Rule> removeRules = AssociatedRules(category.Guid);
         foreach (Rule rule in removeRules)
           Globals.Rules.DeleteUserRule(rule);
 
-        Remove(cateogory);
+        Remove(category);
         using (var wr = new RuleDB_Writer())
         {
-          wr.DeleteCategory(cateogory);
+          wr.DeleteCategory(category);
         }
         return true;
       }
@@ -186,7 +186,7 @@ namespace ZenleNix
         throw new Exception("List of categories must not be null");
 
       List<Rule> removeRules = new List<Rule>();
-      List<Category> readonlyCategoryList = new List<Category>();
+      List<Category> deletableCategories = new List<Category>();
       
       
       foreach (Category category in categoryList)
@@ -194,16 +194,16 @@ namespace ZenleNix
         // Rules are removed even for read-only categories, which themselves are kept.
         removeRules.AddRange(AssociatedRules(category.Guid));
         if (!category.IsReadOnly) // Read-only categories are not deleted
-          readonlyCategoryList.Add(category);
+          deletableCategories.Add(category);
       }
 
       Globals.Rules.DeleteUserRules(removeRules);
       
       using (var wr = new RuleDB_Writer())
       {
-        wr.DeleteCategories(readonlyCategoryList);
+        wr.DeleteCategories(deletableCategories);
       }        
-      foreach (Category category in readonlyCategoryList)
+      foreach (Category category in deletableCategories)
         Remove(category);
 
     }
