@@ -130,9 +130,9 @@ namespace ZenleNix
 
     public void UpdateUserCategory(Category category)
     {
-      using (var rdr = new RuleDB_Writer())
+      using (var wr = new RuleDB_Writer())
       {
-        rdr.UpdateCategory(category);
+        wr.UpdateCategory(category);
       }
     }
     

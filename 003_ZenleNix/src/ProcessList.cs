@@ -275,9 +275,9 @@ namespace ZenleNix
 
     public void UpdateProcess(Process Process)
     {
-      using (var rdr = new RuleDB_Writer())
+      using (var wr = new RuleDB_Writer())
       {
-        rdr.UpdateProcess(Process);
+        wr.UpdateProcess(Process);
       }
     }
 
