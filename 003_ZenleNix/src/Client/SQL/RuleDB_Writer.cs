@@ -560,9 +560,9 @@ namespace ZenleNix.Client.SQL
         public void InsertSource(Source item)
         {
             List<Source> listItem = new List<Source>();
-            List<Guid> listItem2;
+            List<Guid> sourceGUIDsToReload;
             listItem.Add(item);
-            InsertSources(listItem, out listItem2);
+            InsertSources(listItem, out sourceGUIDsToReload);
         }
 
         /// <summary>
@@ -572,9 +572,9 @@ namespace ZenleNix.Client.SQL
         public void UpdateSource(Source item)
         {
             List<Source> listItem = new List<Source>();
-            List<Guid> listItem2;
+            List<Guid> sourceGUIDsToReload;
             listItem.Add(item);
-            InsertSources(listItem, out listItem2, true);
+            InsertSources(listItem, out sourceGUIDsToReload, true);
         }
 
         public bool DeleteSource(Source item)
