@@ -21,12 +21,12 @@ namespace ZenleNix.Client
 		{
 			get
 			{
-				DateTime? comRes = ComputerResumeTime;
-				DateTime? serStar = ServiceStartTime;
+				DateTime? resumeTime = ComputerResumeTime;
+				DateTime? startTime = ServiceStartTime;
 
 				// A null start time compares as false, so with no start time this still takes the
 				// resume time when it exists.
-				if (comRes!=null && comRes>serStar)
+				if (resumeTime!=null && resumeTime>startTime)
 				{
 					return ComputerResumeTime;
 				}
