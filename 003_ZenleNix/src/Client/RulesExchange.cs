@@ -302,12 +302,12 @@ namespace ZenleNix.Client
 			foreach (Process process in Import.Processes) // these are only V2 processes
 			{
 				stats.ProcessesFound++;
-				Process _out = null;
+				Process addedOrExistingProcess = null;
 				Guid importProcessGUID = process.Guid;
-				if (Globals.Processes.TryAddProcess(process, out _out, CheckValidityOnly)) stats.ProcessesAdded++;
+				if (Globals.Processes.TryAddProcess(process, out addedOrExistingProcess, CheckValidityOnly)) stats.ProcessesAdded++;
 				// Maps the GUID from the import to the GUID actually stored, which differs when
 				// TryAddProcess returns an existing process; rules are rewritten with it below.
-				ExistingImportProcesses_V2_Guids[importProcessGUID] = _out.Guid;
+				ExistingImportProcesses_V2_Guids[importProcessGUID] = addedOrExistingProcess.Guid;
 			}
 
 			var rulesToAdd = new List<Rule>();
