@@ -133,7 +133,7 @@ namespace ZenleNix
     /// </summary>
     public List<Rule> GetRulesByFilter(RuleAction Action, Guid CategoryGUID = new Guid(), Guid SourceGUID = new Guid())
     {
-      var RuleList = new List<Rule>();
+      var rules = new List<Rule>();
 
 
       if (SourceGUID != Guid.Empty)
@@ -143,14 +143,14 @@ namespace ZenleNix
       else
       {
         // Points at the live list; the final ToList always hands back a separate list.
-        RuleList = GetRules();
+        rules = GetRules();
 
-        if (Action != RuleAction.None) RuleList = GetRulesByAction(Action);
+        if (Action != RuleAction.None) rules = GetRulesByAction(Action);
 
         if (CategoryGUID != Guid.Empty)
-          return RuleList.Where(p => p.Category.Guid == CategoryGUID).ToList();
+          return rules.Where(p => p.Category.Guid == CategoryGUID).ToList();
         else
-          return RuleList.ToList();
+          return rules.ToList();
       }
     }
 
