@@ -56,7 +56,7 @@ namespace ZenleNix.Client
                 // This check sits outside the try, so an invalid mode reaches the caller, while
                 // failures in the change itself are swallowed.
                 if (!(value == ServiceStartMode.Automatic || value == ServiceStartMode.Manual || value == ServiceStartMode.Disabled)) throw new Exception("The valid values are Automatic, Manual or Disabled");
-                try { if (sc.ServiceName != null) { if (StartupType != value) ServiceHelper.ChangeStartMode(sc, (ServiceStartMode)value); } }
+                try { if (sc.ServiceName != null) { if (StartupType != value) ServiceHelper.ChangeStartMode(sc, value); } }
                 catch { }
             }
         }
