@@ -23,7 +23,7 @@ namespace ZenleNix.Client.Helper
       osInfo.dwOSVersionInfoSize = System.Runtime.InteropServices.Marshal.SizeOf(typeof(NativeMethods.OSVERSIONINFOEX));
       try
       {
-        using (ManagementObjectSearcher win32OSInfo = new ManagementObjectSearcher(string.Format("Select * from Win32_OperatingSystem")))
+        using (ManagementObjectSearcher win32OSInfo = new ManagementObjectSearcher("Select * from Win32_OperatingSystem"))
         using (ManagementObjectCollection osCollection = win32OSInfo.Get())
         foreach (ManagementObject os in osCollection)
         {
@@ -111,7 +111,7 @@ namespace ZenleNix.Client.Helper
       try
       {
 
-        using (ManagementObjectSearcher win32OperatingSystem = new ManagementObjectSearcher(string.Format("Select * from Win32_OperatingSystem")))
+        using (ManagementObjectSearcher win32OperatingSystem = new ManagementObjectSearcher("Select * from Win32_OperatingSystem"))
         using (ManagementObjectCollection osCollection = win32OperatingSystem.Get())
         foreach (ManagementObject os in osCollection)
         {
