@@ -545,7 +545,7 @@ namespace ZenleNix.Client
 		{
 			try
 			{
-				string fullPath = Path.GetFullPath(path);
+				Path.GetFullPath(path);
 				return true;
 			}
 			catch
