@@ -51,7 +51,7 @@ namespace ZenleNix.Tests
                 Entry("f.example", RuleAction.None, Browser, now) };
             Write(entries, new BufferedTrafficEntry { guid = entries[1].guid, bytesin = 1000, bytesout = 200 }, new BufferedTrafficEntry { guid = entries[0].guid, bytesin = 7, bytesout = 7 });
 
-            AcceessStats stats;
+            AccessStats stats;
             using (var reader = new StatsDB_Reader())
                 stats = reader.GetAccessStats();
             Assert.Equal(new long[] { 2, 1, 1, 1, 1, 1, 2, 1000, 200 },

@@ -14,7 +14,7 @@ namespace ZenleNix.ControlCenter
     /// </summary>
     class DashboardStatistics
     {
-        private AcceessStats AccessStats = new AcceessStats();
+        private AccessStats AccessStats = new AccessStats();
         private MainWindow MainWindow;
         private TextBlock StatusText;
 

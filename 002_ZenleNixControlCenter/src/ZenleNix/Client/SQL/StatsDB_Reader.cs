@@ -14,7 +14,7 @@ namespace ZenleNix.Client.SQL
     public class StatsDB_Reader : StatsDB_Base
     {
         private long maxrowid = 0;
-        private AcceessStats accessStats = new AcceessStats();
+        private AccessStats accessStats = new AccessStats();
         private DateTime? LastServiceStartTime = DateTime.MinValue;
 
 
@@ -259,7 +259,7 @@ namespace ZenleNix.Client.SQL
             return list_stats;
         }
 
-        public AcceessStats GetAccessStats()
+        public AccessStats GetAccessStats()
         {
             LogStart();
 
@@ -286,7 +286,7 @@ namespace ZenleNix.Client.SQL
                 {
                     // if service was restarted, reset all stats
                     maxrowid = 0;
-                    accessStats = new AcceessStats();
+                    accessStats = new AccessStats();
 
                     LastServiceStartTime = SystemStats.StartTime; // reset last start time
                 }

@@ -3,7 +3,7 @@ namespace ZenleNix.Client.Database {
     /// Request counts per outcome and the bytes moved since the service started, as the overview
     /// shows them.
     /// </summary>
-    public class AcceessStats {
+    public class AccessStats {
         public long AllowedHosts { get; set; }
         public long BlockedHosts { get; set; }
         public long AllowedByProcesses { get; set; }
