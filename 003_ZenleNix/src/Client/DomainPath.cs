@@ -74,20 +74,20 @@ namespace ZenleNix.Client
 		public static string CreatePattern(string host, bool validForAllHosts)
 		{
 			Result res = ExtractDomainParts(host);
-			string r = "";
+			string pattern = "";
 			if (validForAllHosts)
 			{
 				// IP addresses and single-label names have no parent domain to widen to, so the
 				// host is used as given.
 				if (res.DomainIsIPAddress || res.DomainIsLocalMachine)
-					r = host;
+					pattern = host;
 				else
-					r = @"@." + res.Domain; //match all hosts in this domain (thus it  is a superset of the use of explicit hosts only)
+					pattern = @"@." + res.Domain; //match all hosts in this domain (thus it  is a superset of the use of explicit hosts only)
 			}
 			else
-				r = host;
+				pattern = host;
 
-			return r + "/@"; //match all pathes & query string
+			return pattern + "/@"; //match all pathes & query string
 		}//end method
 
 
