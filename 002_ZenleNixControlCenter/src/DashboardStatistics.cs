@@ -34,8 +34,7 @@ namespace ZenleNix.ControlCenter
             MainWindow.Stats_BlockedHosts.TotalValue = Globals.Rules.CountByRuleType(RuleAction.Blocked) + Globals.Rules.CountByRuleType(RuleAction.Unknown);
 
             MainWindow.Stats_Processes.CurrentValue = AccessStats.Processes;
-            // Assumes Globals.Processes is a List<Process>; any other type throws here.
-            MainWindow.Stats_Processes.TotalValue = ((List<Process>)Globals.Processes).Count;
+            MainWindow.Stats_Processes.TotalValue = Globals.Processes.Count;
 
             // Both byte tiles take the same value for current and total.
             MainWindow.Stats_ReceivedBytes.CurrentValue = AccessStats.BytesIn;

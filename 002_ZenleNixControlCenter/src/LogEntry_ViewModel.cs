@@ -233,7 +233,7 @@ namespace ZenleNix.ControlCenter
             get
             {
                 // A null port, or any port other than 443, shows no lock.
-                return (Port == 443 ? true : false);
+                return (Port == 443);
             }
         }
 

@@ -1047,13 +1047,13 @@ namespace ZenleNix.ControlCenter
         private void LogView_Changed(object sender, RoutedEventArgs e)
         {
             if (LogNone != null)
-                logWatcherParam.logNone = (Boolean)(LogNone.IsChecked.Value ? true : false);
+                logWatcherParam.logNone = LogNone.IsChecked.Value;
             if (LogAllowed != null)
-                logWatcherParam.logAllowed = (Boolean)(LogAllowed.IsChecked.Value ? true : false);
+                logWatcherParam.logAllowed = LogAllowed.IsChecked.Value;
             if (LogBlocked != null)
             {
-                logWatcherParam.logBlocked = (Boolean)(LogBlocked.IsChecked.Value ? true : false);
-                logWatcherParam.logUnknownBlocked = (Boolean)(LogBlocked.IsChecked.Value ? true : false);
+                logWatcherParam.logBlocked = LogBlocked.IsChecked.Value;
+                logWatcherParam.logUnknownBlocked = LogBlocked.IsChecked.Value;
             }
 
             UpdateLogListView();
@@ -1413,11 +1413,11 @@ namespace ZenleNix.ControlCenter
                 // four weeks is 2,419,200 seconds = 24,192,000,000,000 ticks. The All item is
                 // passed as -1.
                 Int64[] selectedTimespan = {
-                    3600   * (Int64)TimeSpan.TicksPerSecond,
-                    3600*8 * (Int64)TimeSpan.TicksPerSecond,
-                    3600*24 * (Int64)TimeSpan.TicksPerSecond,
-                    3600*24*7 * (Int64)TimeSpan.TicksPerSecond,
-                    3600*24*7*4 * (Int64)TimeSpan.TicksPerSecond,
+                    3600   * TimeSpan.TicksPerSecond,
+                    3600*8 * TimeSpan.TicksPerSecond,
+                    3600*24 * TimeSpan.TicksPerSecond,
+                    3600*24*7 * TimeSpan.TicksPerSecond,
+                    3600*24*7*4 * TimeSpan.TicksPerSecond,
                     -1
                 };
                 using (var db_reader = new Client.SQL.StatsDB_Reader())

@@ -87,7 +87,7 @@ namespace ZenleNix.Client.SQL
                 // Grouping by host and accesstype lists a host once per access type. bytesin and
                 // bytesout are bare columns, so in SQLite they come from one row of the group, not
                 // a total.
-                query += string.Format(" GROUP BY host, accesstype ORDER BY DATETIME(date_created) DESC");
+                query += " GROUP BY host, accesstype ORDER BY DATETIME(date_created) DESC";
 
                 using SQLiteCommand command = new SQLiteCommand(query, Connection);
                 if (lastticksrange > 0)
