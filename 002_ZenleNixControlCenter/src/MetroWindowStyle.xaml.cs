@@ -56,7 +56,7 @@ namespace ZenleNix.ControlCenter
                     // For this message lParam is a WINDOWPOS, and the proposed size is raised to
                     // the stored minimums.
                     NativeMethods.WINDOWPOS structure = (NativeMethods.WINDOWPOS)Marshal.PtrToStructure(lParam, typeof(NativeMethods.WINDOWPOS));
-                    if ((structure.flags & 1) != 0)
+                    if ((structure.flags & (int)NativeMethods.SWP.NOSIZE) != 0)
                     {
                         return IntPtr.Zero;
                     }

@@ -63,15 +63,15 @@ namespace ZenleNix.ControlCenter.Statistics
 
         private void dispatcherTimer_Tick(object sender, EventArgs e)
         {
-            // 864000000000 ticks of 100 ns is 24 hours, the same default UpdateStats uses.
-            UpdateStats(864000000000);
+            // One day, the same default UpdateStats uses.
+            UpdateStats(TimeSpan.TicksPerDay);
         }
 
         #endregion
 
         #region Methods
 
-        public void UpdateStats(long ticks = 864000000000)
+        public void UpdateStats(long ticks = TimeSpan.TicksPerDay)
         {    
             UpdateTopHosts(ticks);
         }
