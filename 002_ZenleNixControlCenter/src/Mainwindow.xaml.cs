@@ -381,15 +381,15 @@ namespace ZenleNix.ControlCenter
             // Edit and Remove are disabled as soon as any selected rule is imported; Export only
             // needs some selection.
             var selCount = RuleDataGrid.SelectedItems.Count;
-            Boolean selIndex = (RuleDataGrid.SelectedIndex >= 0);
+            Boolean editable = (RuleDataGrid.SelectedIndex >= 0);
 
             var selItemsList = RuleDataGrid.SelectedItems.Cast<Rule_ViewModel>().ToList();
-            var randomItem = selItemsList.Find(p => p.IsImported);
-            if (randomItem != null)
-                selIndex = false;
+            var importedItem = selItemsList.Find(p => p.IsImported);
+            if (importedItem != null)
+                editable = false;
 
-            Rule_Edit.IsEnabled = (selIndex) && (selCount >= 1);
-            Rule_Remove.IsEnabled = selIndex;
+            Rule_Edit.IsEnabled = (editable) && (selCount >= 1);
+            Rule_Remove.IsEnabled = editable;
             Rule_Export.IsEnabled = (selCount > 0);
         }
 
@@ -977,8 +977,8 @@ namespace ZenleNix.ControlCenter
             if (logItem == null)
                 return;
 
-            var ruleDialog = new LogEntryDialog(logItem);
-            ruleDialog.Show();
+            var logEntryDialog = new LogEntryDialog(logItem);
+            logEntryDialog.Show();
         }
 
         private void Log_Init()
@@ -1802,9 +1802,9 @@ namespace ZenleNix.ControlCenter
         private void Stats_UpdateButtons()
         {
             // Adding a rule from statistics needs exactly one selected row.
-            var selIndex = (StatsDataGrid.SelectedItems.Count == 1);
+            var oneSelected = (StatsDataGrid.SelectedItems.Count == 1);
 
-            AddDomain.IsEnabled = selIndex;
+            AddDomain.IsEnabled = oneSelected;
         }
 
 
@@ -2276,12 +2276,12 @@ namespace ZenleNix.ControlCenter
 
         private void UpdateVisibility_Placeholder(Boolean dataGridVisible,
                                                   DataGrid dataGrid,
-                                                  HintWhenEmpty hintWhenEmpy)
+                                                  HintWhenEmpty hintWhenEmpty)
         {
             // Exactly one of the grid and its hint is visible at a time. Hidden keeps the
             // element's layout space.
             dataGrid.Visibility = dataGridVisible ? Visibility.Visible : Visibility.Hidden;
-            hintWhenEmpy.Visibility = dataGridVisible ? Visibility.Hidden : Visibility.Visible;
+            hintWhenEmpty.Visibility = dataGridVisible ? Visibility.Hidden : Visibility.Visible;
         }
 
         private void DomainStatsList_CollectionChanged(Object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)

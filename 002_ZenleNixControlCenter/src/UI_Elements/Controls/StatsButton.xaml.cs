@@ -54,17 +54,17 @@ namespace ZenleNix.ControlCenter.UI_Elements.Controls
         /// Both start null, so the first assignment always counts as a change and draws the text,
         /// even when the value is 0.
         /// </summary>
-        private long? _Hits = null;
-        private long? _Rules = null;
+        private long? _CurrentValue = null;
+        private long? _TotalValue = null;
 
         public long CurrentValue
         {
-            get { return _Hits ?? 0; }
+            get { return _CurrentValue ?? 0; }
             set
             {
-                if (value != _Hits)
+                if (value != _CurrentValue)
                 {
-                    _Hits = value;
+                    _CurrentValue = value;
                     UpdateStats();
                 }
             }
@@ -72,12 +72,12 @@ namespace ZenleNix.ControlCenter.UI_Elements.Controls
 
         public long TotalValue
         {
-            get { return _Rules ?? 0; }
+            get { return _TotalValue ?? 0; }
             set
             {
-                if (value != _Rules)
+                if (value != _TotalValue)
                 {
-                    _Rules = value;
+                    _TotalValue = value;
                     UpdateStats();
                 }
             }
