@@ -65,9 +65,9 @@ namespace ZenleNix.ControlCenter
                 return;
             }
             
-            AppStartControlCenter asc = new AppStartControlCenter();
+            AppStartControlCenter appStart = new AppStartControlCenter();
 
-            bool parametersValid = asc.ParseParameters(e.Args);
+            bool parametersValid = appStart.ParseParameters(e.Args);
             // Kept so RestartAsAdmin can relaunch with the same arguments.
             Args = e.Args;
             wnd = new MainWindow();
@@ -80,19 +80,19 @@ namespace ZenleNix.ControlCenter
                 return;
             }
 
-            if (asc.Param.Type == Client.AppStartControlCenter.Parameters.ArgType.Service_Start)
+            if (appStart.Param.Type == Client.AppStartControlCenter.Parameters.ArgType.Service_Start)
             {
                 Logic.ServiceHandling.StartService(true);
                 Shutdown();
                 return;
             }
-            else if (asc.Param.Type == Client.AppStartControlCenter.Parameters.ArgType.Service_Stop)
+            else if (appStart.Param.Type == Client.AppStartControlCenter.Parameters.ArgType.Service_Stop)
             {
                 Logic.ServiceHandling.StopService(true);
                 Shutdown();
                 return;
             }
-            else if (asc.Param.Type == Client.AppStartControlCenter.Parameters.ArgType.Network_Reset_Proxy)
+            else if (appStart.Param.Type == Client.AppStartControlCenter.Parameters.ArgType.Network_Reset_Proxy)
             {
                 Logic.ServiceHandling.ResetProxy();
                 Shutdown();

@@ -56,7 +56,7 @@ namespace ZenleNix.ControlCenter
             // replace it.
             InitializeComponent();
             
-            // isAddingItem alone picks the title and whether ProcessRule adds or updates; it does
+            // isAddingItem alone picks the title and whether ProcessCategory adds or updates; it does
             // not depend on whether a category was passed.
             Title =  (IsAddingItem)? Properties.Resources.CategoryDialog_Title_Add :
                                      Properties.Resources.CategoryDialog_Title_Edit;
@@ -73,7 +73,7 @@ namespace ZenleNix.ControlCenter
         private void OK_Click( object sender, RoutedEventArgs e )
         {
             // add/edit and save category
-            if( ProcessRule() == true )
+            if( ProcessCategory() == true )
             {
                 // Setting DialogResult throws InvalidOperationException unless the dialog was
                 // opened with ShowDialog.
@@ -107,7 +107,7 @@ namespace ZenleNix.ControlCenter
         //---------------------
         
         // helper methods to ease testing of business logic
-        private bool ProcessRule()
+        private bool ProcessCategory()
         {
             // Check view-data rules
             CategoryVM.CheckProperties();

@@ -151,11 +151,11 @@ namespace ZenleNix.ControlCenter
                 for( int i=1; i < lines.Count; i++ )
                 {
                     // Break into 80 char chunks
-                    var trunks = lines[i].ChunksUpto(80).ToList();
+                    var chunks = lines[i].ChunksUpto(80).ToList();
                     
                     // Add in order
-                    foreach(string t in trunks)
-                            AttributeValuePairList.Add( new AttributeValuePair("", t) );
+                    foreach(string chunk in chunks)
+                            AttributeValuePairList.Add( new AttributeValuePair("", chunk) );
                 }
             }
         }

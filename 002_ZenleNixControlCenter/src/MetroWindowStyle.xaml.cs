@@ -55,8 +55,8 @@ namespace ZenleNix.ControlCenter
                 case 70:
                     // For this message lParam is a WINDOWPOS, and the proposed size is raised to
                     // the stored minimums.
-                    NativeMethods.WINDOWPOS structure = (NativeMethods.WINDOWPOS)Marshal.PtrToStructure(lParam, typeof(NativeMethods.WINDOWPOS));
-                    if ((structure.flags & (int)NativeMethods.SWP.NOSIZE) != 0)
+                    NativeMethods.WINDOWPOS windowPos = (NativeMethods.WINDOWPOS)Marshal.PtrToStructure(lParam, typeof(NativeMethods.WINDOWPOS));
+                    if ((windowPos.flags & (int)NativeMethods.SWP.NOSIZE) != 0)
                     {
                         return IntPtr.Zero;
                     }
@@ -65,24 +65,24 @@ namespace ZenleNix.ControlCenter
                     {
                         return IntPtr.Zero;
                     }
-                    bool flag = false;
-                    if (structure.cx < MetroWindowStyle.MinWidth)
+                    bool raised = false;
+                    if (windowPos.cx < MetroWindowStyle.MinWidth)
                     {
-                        structure.cx = MetroWindowStyle.MinWidth;
-                        flag = true;
+                        windowPos.cx = MetroWindowStyle.MinWidth;
+                        raised = true;
                     }
-                    if (structure.cy < MetroWindowStyle.MinHeight)
+                    if (windowPos.cy < MetroWindowStyle.MinHeight)
                     {
-                        structure.cy = MetroWindowStyle.MinHeight;
-                        flag = true;
+                        windowPos.cy = MetroWindowStyle.MinHeight;
+                        raised = true;
                     }
                     // If nothing was raised, the message is left unhandled so default processing
                     // sees the original size.
-                    if (!flag)
+                    if (!raised)
                     {
                         return IntPtr.Zero;
                     }
-                    Marshal.StructureToPtr(structure, lParam, true);
+                    Marshal.StructureToPtr(windowPos, lParam, true);
                     handled = true;
                     break;
             }
@@ -108,8 +108,8 @@ namespace ZenleNix.ControlCenter
             }
             else
             {
-                Window window2 = (Window)((FrameworkElement)sender).TemplatedParent;
-                window2.DragMove();
+                Window window = (Window)((FrameworkElement)sender).TemplatedParent;
+                window.DragMove();
             }
         }
         private void PART_CLOSE_Click(object sender, RoutedEventArgs e)

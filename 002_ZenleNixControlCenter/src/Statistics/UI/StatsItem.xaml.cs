@@ -19,8 +19,8 @@ namespace ZenleNix.ControlCenter.Statistics.UI
 
             if (icon.Length > 0)
             {
-                var Uri = $@"pack://application:,,,/Resources/stats/{icon}.png";
-                Icon.Source = new System.Windows.Media.ImageSourceConverter().ConvertFromString(Uri) as System.Windows.Media.ImageSource;
+                var uri = $@"pack://application:,,,/Resources/stats/{icon}.png";
+                Icon.Source = new System.Windows.Media.ImageSourceConverter().ConvertFromString(uri) as System.Windows.Media.ImageSource;
             }
         }
 

@@ -88,13 +88,13 @@ namespace ZenleNix.ControlCenter.UI_Elements.Controls
         {
             ComboBoxItem item = (ComboBoxItem) this.LastAccessedFilter.SelectedItem;
 
-            string selectedColumnName = item.Content.ToString();
+            string selectedText = item.Content.ToString();
 
             // Text with no matching range leaves SelectedItem unchanged and raises no event.
             try
             {
                 // SelectedItem is set before the event is raised, so handlers read the new range.
-                this.SelectedItem = this.timeSpanSelectedList[selectedColumnName];
+                this.SelectedItem = this.timeSpanSelectedList[selectedText];
                 this.RaiseSelectionChangedEvent();
             }
             catch (KeyNotFoundException)
