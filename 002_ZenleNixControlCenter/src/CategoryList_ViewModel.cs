@@ -74,10 +74,10 @@ namespace ZenleNix.ControlCenter
                 // Get Categories from global list and add it to the UI list
                 foreach (ZenleNix.Core.Category ruleCategory in Globals.Categories)
                 {
-                    Category_ViewModel newRuleItem = new Category_ViewModel(ruleCategory);
+                    Category_ViewModel categoryVM = new Category_ViewModel(ruleCategory);
 
                     // Filter by usage, i.e. number of rules selection
-                    if (newRuleItem.FilterMatch(CategoryUsageFilter, Filter))
+                    if (categoryVM.FilterMatch(CategoryUsageFilter, Filter))
                     {
                         CategoryHitStat hitStat;
 
@@ -86,10 +86,10 @@ namespace ZenleNix.ControlCenter
                         hitStat = categoryHitStats.Find(p => p.CategoryGUID == ruleCategory.Guid);
                         if (hitStat != null)
                         {
-                            newRuleItem.Hits = hitStat.Hits;
-                            newRuleItem.LastAccessed = hitStat.LastAccess;
+                            categoryVM.Hits = hitStat.Hits;
+                            categoryVM.LastAccessed = hitStat.LastAccess;
                         }
-                        this.Add(newRuleItem);
+                        this.Add(categoryVM);
                     }
                 }
             }

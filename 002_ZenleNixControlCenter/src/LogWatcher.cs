@@ -51,9 +51,9 @@ namespace ZenleNix.ControlCenter
         }
 
         private bool Paused;
-        public void Pause(bool p)
+        public void Pause(bool paused)
         {
-            Paused = p;
+            Paused = paused;
         }
 
         List<LogEntry_ViewModel> AccessLogList;

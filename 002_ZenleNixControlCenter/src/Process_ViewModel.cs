@@ -126,9 +126,9 @@ namespace ZenleNix.ControlCenter
                 {
                     this.Process.Enabled = value;
 
-                    using (RuleDB_Writer sw = new RuleDB_Writer())
+                    using (RuleDB_Writer ruleWriter = new RuleDB_Writer())
                     {
-                        sw.SetProcessEnabled(Process.Guid, value);
+                        ruleWriter.SetProcessEnabled(Process.Guid, value);
                     }
                 }
             }

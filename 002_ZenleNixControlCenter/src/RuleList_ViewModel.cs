@@ -83,12 +83,12 @@ namespace ZenleNix.ControlCenter
                 var pos = this.IndexOf(oldRule);
                 // Selection is read before Remove because removing the selected row changes
                 // SelectedIndex. It is restored after the insert.
-                var newSel = this.dataGrid.SelectedIndex;
+                var selectedIndex = this.dataGrid.SelectedIndex;
 
                 this.Remove(oldRule);
                 this.Insert(pos, ruleVM);
 
-                this.dataGrid.SelectedIndex = newSel;
+                this.dataGrid.SelectedIndex = selectedIndex;
             }
         }
 

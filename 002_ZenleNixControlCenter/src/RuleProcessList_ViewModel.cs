@@ -46,13 +46,13 @@ namespace ZenleNix.ControlCenter
                         {
                             // A process without a hit-stat entry keeps the view model's default
                             // counters and last-access date.
-                            HitStat HitStat = Globals.ProcessHitStats.Find(p => p.Guid == process.Guid);
-                            if (HitStat != null)
+                            HitStat hitStat = Globals.ProcessHitStats.Find(p => p.Guid == process.Guid);
+                            if (hitStat != null)
                             {
-                                processVM.Hits = HitStat.Hits;
-                                processVM.BytesIn = HitStat.BytesIn;
-                                processVM.BytesOut = HitStat.BytesOut;
-                                processVM.Date_LastAccessed = HitStat.LastAccess;
+                                processVM.Hits = hitStat.Hits;
+                                processVM.BytesIn = hitStat.BytesIn;
+                                processVM.BytesOut = hitStat.BytesOut;
+                                processVM.Date_LastAccessed = hitStat.LastAccess;
                             }
                             this.Add(processVM);
                         }

@@ -96,11 +96,11 @@ namespace ZenleNix.ControlCenter
                     // filter text, matched case-sensitively with the current culture.
                     if ((Filter == "") || (sourceVM.DisplayName.IndexOf(Filter) >= 0))
                     {
-                        HitStat HitStat = SourceHitStats.Find(p => p.Guid == ruleSource.Guid);
-                        if (HitStat != null)
+                        HitStat hitStat = SourceHitStats.Find(p => p.Guid == ruleSource.Guid);
+                        if (hitStat != null)
                         {
-                            sourceVM.Hits = HitStat.Hits;
-                            sourceVM.Date_LastAccessed = HitStat.LastAccess;
+                            sourceVM.Hits = hitStat.Hits;
+                            sourceVM.Date_LastAccessed = hitStat.LastAccess;
                         }
                         this.Add(sourceVM);
                     }

@@ -253,12 +253,12 @@ namespace ZenleNix.ControlCenter.Logic
         /// <summary>
         /// Returns true if the compared string is equal to this object
         /// </summary>
-        public bool IsEqual(DomainStats path)
+        public bool IsEqual(DomainStats other)
         {
             // Identity is Domain plus Subdomain only; port, process, action and counters are not
             // compared.
-            return (Domain == path.Domain
-                && Subdomain == path.Subdomain);
+            return (Domain == other.Domain
+                && Subdomain == other.Subdomain);
         }
 
         /// <summary>
