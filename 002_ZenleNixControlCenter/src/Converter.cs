@@ -45,19 +45,19 @@ namespace ZenleNix.ControlCenter
         /// <summary>
         /// Null and zero both render as "-".
         /// </summary>
-        public static string ConvertBytesPlain(long? uiBytes)
+        public static string ConvertBytesPlain(long? bytes)
         {
-            return uiBytes == null || uiBytes == 0 ? "-" : string.Format("{0:N0} Bytes", uiBytes);
+            return bytes == null || bytes == 0 ? "-" : string.Format("{0:N0} Bytes", bytes);
         }
 
-        public static string ConvertBytes(long uiBytes, int iDecimalPlaces = 2)
+        public static string ConvertBytes(long bytes, int iDecimalPlaces = 2)
         {
             // Values under 1000, including negatives, print as a plain integer count without
             // scaling.
-            if (uiBytes < 1000)
-                return uiBytes == 0 ? "-" : string.Format("{0} Bytes", uiBytes);
+            if (bytes < 1000)
+                return bytes == 0 ? "-" : string.Format("{0} Bytes", bytes);
 
-            return ConvertBytesDouble(uiBytes, iDecimalPlaces);
+            return ConvertBytesDouble(bytes, iDecimalPlaces);
         }
 
         public class NullableBoolConverter : IValueConverter
@@ -72,11 +72,11 @@ namespace ZenleNix.ControlCenter
                 // Boolean.TryParse ignores case and surrounding white space.
                 if (!string.IsNullOrEmpty(value as string))
                 {
-                    var stringValue = false;
+                    var parsedValue = false;
 
-                    if (Boolean.TryParse((value as string), out stringValue))
+                    if (Boolean.TryParse((value as string), out parsedValue))
                     {
-                        resultBool = stringValue;
+                        resultBool = parsedValue;
                     }
                 }
 

@@ -31,7 +31,7 @@ namespace ZenleNix.ControlCenter.Logic
                 }
 
                 // Counts the exported rules for the success message.
-                var idx = 0L;
+                var exportedCount = 0L;
 
                 // Export
                 using (var wait = new WaitCursor())
@@ -67,14 +67,14 @@ namespace ZenleNix.ControlCenter.Logic
 
                         ruleSet.Rules.Add(ruleItem.Rule);
 
-                        idx++;
+                        exportedCount++;
                     });
 
                     // The whole set is written in one call, after every rule has been collected.
                     serializer.Serialize(fs, ruleSet);
                 }
 
-                var message = string.Format(Resources.ExportFile_Msg_Success, idx, saveTo);
+                var message = string.Format(Resources.ExportFile_Msg_Success, exportedCount, saveTo);
                 MessageBoxEx.Show(message, Resources.ExportFile_Msg_Title, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
             }
             catch

@@ -37,10 +37,10 @@ namespace ZenleNix.ControlCenter.Logic
             // Starting from now means any running process replaces this value; with several
             // matches, the earliest start wins.
             DateTime earliest = DateTime.Now;
-            foreach (Process theprocess in processes)
+            foreach (Process process in processes)
             {
-                if (theprocess.StartTime < earliest)
-                    earliest = theprocess.StartTime;
+                if (process.StartTime < earliest)
+                    earliest = process.StartTime;
             }
 
             // Return start time

@@ -323,10 +323,10 @@ namespace ZenleNix.Client.SQL
                 using SQLiteDataReader reader = command.ExecuteReader();
                 while (reader.Read())
                 {
-                    long tmp_maxrowid = SafeGetLong(reader, "maxid");
-                    if (tmp_maxrowid > maxrowid)
+                    long batchMaxRowId = SafeGetLong(reader, "maxid");
+                    if (batchMaxRowId > maxrowid)
                     {
-                        maxrowid = tmp_maxrowid;
+                        maxrowid = batchMaxRowId;
                     }
 
                     RuleAction accesstype = (RuleAction)SafeGetLong(reader, "accesstype");
