@@ -44,10 +44,9 @@ namespace ZenleNix.ControlCenter
             else
             {
                 // Clone
-                Category clone  = new Category();
                 // The view model edits the result of Clone(), not the caller's object, so closing
                 // without OK leaves the passed category as it was.
-                clone           = category.Clone() as Category;
+                Category clone  = category.Clone() as Category;
                 CategoryVM      = new Category_ViewModel( clone ); 
                 IsAddingItem    = isAddingItem;
             }
