@@ -67,18 +67,18 @@ namespace ZenleNix.ControlCenter
             // The lock is static, so it is shared by every LogWatcher instance.
             lock (tailLogActiveLock)
             {
-                List<LogEntry_ViewModel> accessLogList_TailTheLog;
+                List<LogEntry_ViewModel> entriesMissingBytes;
                 // Returns long.MaxValue when every shown row has byte counts, which takes the else
                 // branch. For example, with RowID 500 and rows 480 and 490 lacking bytes, 479 is
                 // passed so those rows are read again.
-                long rowIDStart = FindMinimumRowIDWithMissingBytesStats(out accessLogList_TailTheLog);
+                long rowIDStart = FindMinimumRowIDWithMissingBytesStats(out entriesMissingBytes);
 
                 if (rowIDStart <= RowID)
                 {
                     AccessLogList = reader.GetAccessLog(LogWatcherParams, rowIDStart - 1);
 
                     // Update old entries, where byte information was missing before
-                    foreach (var p in accessLogList_TailTheLog)
+                    foreach (var p in entriesMissingBytes)
                     {
                         // A row that the new result no longer holds (e.g. it fell outside the time
                         // span) keeps its missing byte counts.

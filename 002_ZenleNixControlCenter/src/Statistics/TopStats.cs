@@ -148,12 +148,12 @@ namespace ZenleNix.ControlCenter.Statistics
             List<RecentHostsStat> allowedRecentHosts = hostHitStatList.Where(p => RuleAction_Check.IsAllowed(p.AccessType) == true || RuleAction_Check.IsNone(p.AccessType) == true).ToList();
 
             // Print recent ALLOWED hosts
-            int index = Math.Min(allowedRecentHosts.Count(), REFRESH_TOPSTATS);
+            int rowCount = Math.Min(allowedRecentHosts.Count(), REFRESH_TOPSTATS);
 
             // Each collection is cleared and refilled in place, so its grid is notified without
             // building a new collection.
             RecentAllowedHosts.TopStatsItemList.Clear();
-            for (int i = 0; i < index; ++i)
+            for (int i = 0; i < rowCount; ++i)
             {
                 RecentAllowedHosts.TopStatsItemList.Add(new TopStatsItem(allowedRecentHosts[i].Host, DateTimeEx.GetPrettyDateTime(allowedRecentHosts[i].LastAccess)));
             }
@@ -168,10 +168,10 @@ namespace ZenleNix.ControlCenter.Statistics
             List<RecentHostsStat> blockedRecentHosts = hostHitStatList.Where(p => RuleAction_Check.IsBlocked(p.AccessType) == true || RuleAction_Check.IsFiltered(p.AccessType) == true).ToList();
 
             // Print recent BLOCKED hosts
-            index = Math.Min(blockedRecentHosts.Count(), REFRESH_TOPSTATS);
+            rowCount = Math.Min(blockedRecentHosts.Count(), REFRESH_TOPSTATS);
 
             RecentBlockedHosts.TopStatsItemList.Clear();
-            for (int i = 0; i < index; ++i)
+            for (int i = 0; i < rowCount; ++i)
             {
                 RecentBlockedHosts.TopStatsItemList.Add(new TopStatsItem(blockedRecentHosts[i].Host, DateTimeEx.GetPrettyDateTime(blockedRecentHosts[i].LastAccess)));
             }
@@ -183,7 +183,7 @@ namespace ZenleNix.ControlCenter.Statistics
             #region TopHosts
 
             // The row count does not depend on sort order, so one cap serves both traffic lists.
-            index = Math.Min(hostHitStatList.Count(), REFRESH_TOPSTATS);
+            rowCount = Math.Min(hostHitStatList.Count(), REFRESH_TOPSTATS);
 
             // Re-arrange the sort order
             hostHitStatList.Sort(delegate (RecentHostsStat x, RecentHostsStat y)
@@ -192,7 +192,7 @@ namespace ZenleNix.ControlCenter.Statistics
             });
 
             TopHostsBytesOut.TopStatsItemList.Clear();
-            for (int i = 0; i < index; ++i)
+            for (int i = 0; i < rowCount; ++i)
             {
                 TopHostsBytesOut.TopStatsItemList.Add(new TopStatsItem(hostHitStatList[i].Host, Converter.ConvertBytes(hostHitStatList[i].TotalBytesOut, 2)));
             }
@@ -206,7 +206,7 @@ namespace ZenleNix.ControlCenter.Statistics
             });
 
             TopHostsBytesIn.TopStatsItemList.Clear();
-            for (int i = 0; i < index; ++i)
+            for (int i = 0; i < rowCount; ++i)
             {
                 TopHostsBytesIn.TopStatsItemList.Add(new TopStatsItem(hostHitStatList[i].Host, Converter.ConvertBytes(hostHitStatList[i].TotalBytesIn, 2)));
             }
@@ -223,13 +223,13 @@ namespace ZenleNix.ControlCenter.Statistics
             int j = 0;
             // Only an entry equal to the last added URI is skipped. The same URI can show again
             // after a different one.
-            string URI = "";
+            string lastURI = "";
             // Stops at REFRESH_TOPSTATS rows or the end of the log, whichever comes first.
             while (outputCounter < REFRESH_TOPSTATS && j < LogWatcher.Count)
             {
-                if (LogWatcher[j].FullURIPath != URI && LogWatcher[j].IsAllowed)
+                if (LogWatcher[j].FullURIPath != lastURI && LogWatcher[j].IsAllowed)
                 {
-                    URI = LogWatcher[j].FullURIPath;
+                    lastURI = LogWatcher[j].FullURIPath;
                     // false hides the colour block for URI rows.
                     RecentAllowedURIs.TopStatsItemList.Add(new TopStatsItem(LogWatcher[j].FullURIPath, DateTimeEx.GetPrettyDateTime(LogWatcher[j].LastAccessed), false));
                     ++outputCounter;
