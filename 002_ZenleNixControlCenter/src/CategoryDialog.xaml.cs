@@ -44,10 +44,9 @@ namespace ZenleNix.ControlCenter
             else
             {
                 // Clone
-                Category clone  = new Category();
                 // The view model edits the result of Clone(), not the caller's object, so closing
                 // without OK leaves the passed category as it was.
-                clone           = category.Clone() as Category;
+                Category clone  = category.Clone() as Category;
                 CategoryVM      = new Category_ViewModel( clone ); 
                 IsAddingItem    = isAddingItem;
             }
@@ -56,7 +55,7 @@ namespace ZenleNix.ControlCenter
             // replace it.
             InitializeComponent();
             
-            // isAddingItem alone picks the title and whether ProcessRule adds or updates; it does
+            // isAddingItem alone picks the title and whether ProcessCategory adds or updates; it does
             // not depend on whether a category was passed.
             Title =  (IsAddingItem)? Properties.Resources.CategoryDialog_Title_Add :
                                      Properties.Resources.CategoryDialog_Title_Edit;
@@ -73,7 +72,7 @@ namespace ZenleNix.ControlCenter
         private void OK_Click( object sender, RoutedEventArgs e )
         {
             // add/edit and save category
-            if( ProcessRule() == true )
+            if( ProcessCategory() == true )
             {
                 // Setting DialogResult throws InvalidOperationException unless the dialog was
                 // opened with ShowDialog.
@@ -107,7 +106,7 @@ namespace ZenleNix.ControlCenter
         //---------------------
         
         // helper methods to ease testing of business logic
-        private bool ProcessRule()
+        private bool ProcessCategory()
         {
             // Check view-data rules
             CategoryVM.CheckProperties();
