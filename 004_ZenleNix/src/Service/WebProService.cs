@@ -144,9 +144,9 @@ namespace ZenleNix.Service
       Regex.CacheSize = 1000;
 
       //Load Rules DB
-      using (var zz = new RuleDB_Writer())
+      using (var ruleDB = new RuleDB_Writer())
       {
-        zz.Init();
+        ruleDB.Init();
       }
 
       // A failure here is rethrown, so the start fails instead of running a proxy without its data
@@ -246,9 +246,9 @@ namespace ZenleNix.Service
         proxy.StartListener(ServiceConfig.Host, ServiceConfig.HttpPort, ServiceConfig.FtpPort);
         Log.Info("Proxy globally set to {0}", windowsProxySettings.ToString());
       }
-      catch (System.Net.Sockets.SocketException axc)
+      catch (System.Net.Sockets.SocketException ex)
       {
-        if (axc.SocketErrorCode == System.Net.Sockets.SocketError.AddressAlreadyInUse && maxRetryCount > 0)
+        if (ex.SocketErrorCode == System.Net.Sockets.SocketError.AddressAlreadyInUse && maxRetryCount > 0)
         {
           // Moves ServiceConfig to another port before the retry and points the system proxy at it.
           ServiceConfig.FindNextFreeTcpPort();
