@@ -138,7 +138,7 @@ namespace ZenleNix.Service
                 }
                 else
                 {
-                    if (p.Enabled ?? default(bool))
+                    if (p.Enabled ?? false)
                     {
                         return RuleAction.Process_Allowed;
                     }
@@ -268,7 +268,7 @@ namespace ZenleNix.Service
                 // the process, not from the rules.
                 if (utr.AllConnections)
                 {
-                    bool processEnabled = (nr.Action == RuleAction.Rule_Allowed) ? true : false;
+                    bool processEnabled = (nr.Action == RuleAction.Rule_Allowed);
                     Core.Process p = Globals.Processes.Find(RequestingProcessGuid);
                     // If the process is not in the in-memory list, only the database row changes,
                     // but this request still gets the process result.
