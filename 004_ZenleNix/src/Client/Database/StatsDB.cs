@@ -197,12 +197,12 @@ namespace ZenleNix.Client.Database
                 // IMPORTANT: only perform the entries if there is a loggedguids entry found
                 // compress the entries by GUID to keep the number of queries small: sum the bytes in/out, take the max request/response
 
-                List<BufferedTrafficEntry> UnsortedLogData = new List<BufferedTrafficEntry>();
+                List<BufferedTrafficEntry> PendingTrafficEntries = new List<BufferedTrafficEntry>();
                 // Merges entries per connection. For example, two entries with 100 and 50 bytes
                 // out become one entry with 150 bytes out. Max on strings is an ordinal-culture
                 // comparison, and an empty string sorts before any header text, so a real header
                 // wins over "".
-                var SortedLogData = localList.GroupBy(p => p.guid)
+                var MergedTrafficEntries = localList.GroupBy(p => p.guid)
                     .Select(g => new BufferedTrafficEntry()
                     {
                         guid = g.Key,
@@ -214,37 +214,37 @@ namespace ZenleNix.Client.Database
                 );
 
                 // now compare the stuff to what is writen yet
-                List<BufferedTrafficEntry> EntryUdpate = new List<BufferedTrafficEntry>();
-                foreach (var e in SortedLogData)
+                List<BufferedTrafficEntry> EntriesToUpdate = new List<BufferedTrafficEntry>();
+                foreach (var e in MergedTrafficEntries)
                 {
                     // if the guid entry in the logged list, we are good to go to update that
                     if (LoggedGuids.Contains(e.guid))
                     {
-                        EntryUdpate.Add(e);
+                        EntriesToUpdate.Add(e);
                     }
                     else
                     {
                         // if it is not logged, proably we are not finished with the logentry update parallel to this task, but the following update will occur later
-                        // so we just reenter the entry into the unsorted list queue so it eventually could be updating for later entries
-                        UnsortedLogData.Add(e);
+                        // so we just reenter the entry into the pending list queue so it eventually could be updating for later entries
+                        PendingTrafficEntries.Add(e);
                     }
 
                 }
 
-                if (EntryUdpate.Count > 0)
+                if (EntriesToUpdate.Count > 0)
                 {
                     using (StatsDB_Writer sdbw = new StatsDB_Writer())
                     {
-                        sdbw.FlushEntries_BufferedTraffic(EntryUdpate, 5);
+                        sdbw.FlushEntries_BufferedTraffic(EntriesToUpdate, 5);
                     }
                 }
 
                 // finally insert previously unhandled list to the original entries queue to process again later
-                if (UnsortedLogData.Count > 0)
+                if (PendingTrafficEntries.Count > 0)
                 {
                     lock (trafficEntryQueueLock)
                     {
-                        _TrafficEntryQueue.AddRange(UnsortedLogData);
+                        _TrafficEntryQueue.AddRange(PendingTrafficEntries);
                     }
                 }
             }
