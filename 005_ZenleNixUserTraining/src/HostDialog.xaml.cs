@@ -106,12 +106,12 @@ namespace ZenleNix.UserTraining
             UpdateHostBackground();
         }
 
-        private void CloseDialog(bool Allow)
+        private void CloseDialog(bool allow)
         {
             // Result changes only when a button closes the dialog; a title-bar close leaves
             // AllHosts and UserChoice untouched.
             Result.AllHosts = this.ApplyRuleToDomain.IsChecked == true;
-            Result.UserChoice = Allow ? UserTrainingResult.UserChoiceEnum.Allow : UserTrainingResult.UserChoiceEnum.Deny;
+            Result.UserChoice = allow ? UserTrainingResult.UserChoiceEnum.Allow : UserTrainingResult.UserChoiceEnum.Deny;
 
             // Set to true for both buttons, as in ProcessDialog.
             this.DialogResult = true;

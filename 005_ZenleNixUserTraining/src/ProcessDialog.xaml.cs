@@ -81,9 +81,9 @@ namespace ZenleNix.UserTraining
             TimeStamp.Text = Param.TimeStamp.ToString();
         }
 
-        private void CloseDialog(bool Allow)
+        private void CloseDialog(bool allow)
         {
-            Result.UserChoice = Allow ? UserTrainingResult.UserChoiceEnum.Allow : UserTrainingResult.UserChoiceEnum.Deny;
+            Result.UserChoice = allow ? UserTrainingResult.UserChoiceEnum.Allow : UserTrainingResult.UserChoiceEnum.Deny;
 
             // Set to true for both Allow and Block. The choice itself is carried only by
             // Result.UserChoice.
